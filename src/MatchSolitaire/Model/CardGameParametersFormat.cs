@@ -1,0 +1,13 @@
+using NorreTo.Serialization;
+
+namespace MatchSolitaire.Model
+{
+    public enum CardGameParametersFormat
+    {
+        Identifier,
+
+        Display,
+
+        Link,
+    }
+}

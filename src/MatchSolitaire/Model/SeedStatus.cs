@@ -1,0 +1,10 @@
+namespace MatchSolitaire.Model
+{
+    public enum SeedStatus
+    {
+        NotInitialized = -1,
+        Unknown,
+        KnownSolvable,
+        KnownUnsolvable,
+    }
+}

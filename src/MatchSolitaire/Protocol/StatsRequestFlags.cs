@@ -1,0 +1,12 @@
+using System;
+
+namespace MatchSolitaire.Protocol
+{
+    [Flags]
+    public enum StatsRequestFlags
+    {
+        None,
+
+        Histogram = 1 << 0,
+    }
+}

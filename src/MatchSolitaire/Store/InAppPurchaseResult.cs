@@ -1,0 +1,10 @@
+namespace MatchSolitaire.Store
+{
+    public enum InAppPurchaseResult
+    {
+        InProgress,
+        Canceled,
+        Failed,
+        AlreadyOwned
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace MatchSolitaire.View
+{
+    public delegate void AnimationAction(Action completionAction);
+}

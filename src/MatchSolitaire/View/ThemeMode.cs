@@ -1,0 +1,11 @@
+using NorreTo;
+
+namespace MatchSolitaire.View
+{
+    public enum ThemeMode
+    {
+        Light,
+
+        Dark,
+    }
+}

@@ -1,0 +1,13 @@
+using NorreTo.Game.Graphics;
+using Microsoft.Xna.Framework;
+
+namespace NorreTo.Game.Controls
+{
+    public enum ImageStretch
+    {
+        None,
+        Fill,
+        UniformFit,
+        UniformFill
+    }
+}

@@ -1,0 +1,8 @@
+namespace NorreTo.Game.Controls
+{
+    public enum LineBreakMode
+    {
+        Whitespace,
+        Any,
+    }
+}

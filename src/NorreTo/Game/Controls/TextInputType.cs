@@ -1,0 +1,9 @@
+namespace NorreTo.Game.Controls
+{
+    public enum TextInputType
+    {
+        Text,
+        Number,
+        Email,
+    }
+}

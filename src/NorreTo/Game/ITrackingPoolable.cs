@@ -1,0 +1,7 @@
+namespace NorreTo.Game
+{
+    public interface ITrackingPoolable<T>
+    {
+        bool IsAllocatedFromPool { get; set; }
+    }
+}

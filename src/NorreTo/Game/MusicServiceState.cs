@@ -1,0 +1,10 @@
+namespace NorreTo.Game
+{
+    public enum MusicServiceState
+    {
+        Stopped,
+        Playing,
+        Paused,
+        Stopping,
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorreTo.Game
+{
+    public enum NavigationMode
+    {
+        Forward,
+
+        Back,
+    }
+}

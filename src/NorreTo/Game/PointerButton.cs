@@ -1,0 +1,11 @@
+namespace NorreTo.Game
+{
+    public enum PointerButton
+    {
+        None,
+
+        Left,
+
+        Right
+    }
+}

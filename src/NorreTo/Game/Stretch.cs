@@ -1,0 +1,8 @@
+namespace NorreTo.Game
+{
+    public enum Stretch
+    {
+        None,
+        Vertical
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorreTo.Game
+{
+    internal enum TextureOwner
+    {
+        ContentManager,
+        Parent,
+        Self
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorreTo.PlatformServices
+{
+    public interface IDispatcherService
+    {
+        void ExecuteOnDispatcherThread(System.Action action);
+    }
+}
