@@ -10,6 +10,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using RegexMatch = System.Text.RegularExpressions.Match;
+using MatchSolitaire.Model;
+using MatchSolitaire.ViewModel;
+using NorreTo.Serialization.PortableBinary;
 
 var content = Path.GetDirectoryName(Here());
 var source = string.Join("\n", Directory.GetFiles(Path.GetDirectoryName(content), "*.cs", SearchOption.AllDirectories)
@@ -23,7 +27,7 @@ var textureSizes = new Dictionary<string, (int, int)>
     ["win_spritesheet"] = (512, 584), ["tiles_spritesheet"] = (1980, 1700), ["journey_tiles"] = (1980, 1360),
     ["store_tiles"] = (1980, 1530), ["deck_thin"] = (1140, 700), ["deck_round"] = (1140, 700),
 };
-foreach (Match m in Regex.Matches(source, @"AddTexture\(""Textures/(\w+)"""))
+foreach (RegexMatch m in Regex.Matches(source, @"AddTexture\(""Textures/(\w+)"""))
 {
     var name = m.Groups[1].Value;
     var (w, h) = textureSizes.TryGetValue(name, out var size) ? size : (256, 256);
@@ -52,7 +56,7 @@ void WriteSpriteSheet(string name, IEnumerable<string> frames, int w, int h, int
 
 // Each animation sheet holds one 320x480 frame; an animation that loops from frame N gets enough frames to reach it.
 var loopFrames = new Dictionary<string, int>();
-foreach (Match m in Regex.Matches(source, @"new SpriteSheetAnimation\(new string\[\]\s*\{([^}]*)\},\s*\d+,\s*(\d+)\)"))
+foreach (RegexMatch m in Regex.Matches(source, @"new SpriteSheetAnimation\(new string\[\]\s*\{([^}]*)\},\s*\d+,\s*(\d+)\)"))
 {
     var ids = Regex.Matches(m.Groups[1].Value, @"""([^""]+)""").Select(i => i.Groups[1].Value).ToList();
     ids.ForEach(id => loopFrames[id] = (int.Parse(m.Groups[2].Value) + ids.Count) / ids.Count);
@@ -74,7 +78,7 @@ foreach (var id in Regex.Matches(source, @"""(Backgrounds/\w+)\.png""").Select(m
 
 // Looped sounds last until their loop's end, so that the loop markers fall inside them.
 var loopEnds = new Dictionary<string, double>();
-foreach (Match m in Regex.Matches(source, @"AddSoundEffect\(""([^""]+)"",\s*(?:AudioMarker\.Create\(\d+,\s*\d+\)|new AudioMarker \{[^}]*\}),\s*(?:AudioMarker\.Create\((\d+),\s*(\d+)\)|new AudioMarker \{ Sample = (\d+), SampleRate = (\d+)\s*\})"))
+foreach (RegexMatch m in Regex.Matches(source, @"AddSoundEffect\(""([^""]+)"",\s*(?:AudioMarker\.Create\(\d+,\s*\d+\)|new AudioMarker \{[^}]*\}),\s*(?:AudioMarker\.Create\((\d+),\s*(\d+)\)|new AudioMarker \{ Sample = (\d+), SampleRate = (\d+)\s*\})"))
 {
     var sample = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[4].Value;
     var rate = m.Groups[3].Success ? m.Groups[3].Value : m.Groups[5].Value;
@@ -98,6 +102,16 @@ void WriteSilence(string id, double seconds)
         w.Write(0); w.Write(data.Length / 2); w.Write((int)(seconds * 1000));
     });
 }
+
+#endregion
+
+#region Font
+
+// Fonts/basefont: a blank atlas and one glyph line for every character that the game's code and translations use.
+var texts = source + string.Concat(Directory.GetFiles(Path.Combine(content, "Localization")).Select(File.ReadAllText));
+var characters = texts.Where(c => c > ' ' && !char.IsControl(c) && !char.IsSurrogate(c)).Append('?').Distinct().OrderBy(c => c);
+WriteText("Fonts/basefont.txt", "40,4\n32,0,0,0,0,0,0,10\n" + string.Concat(characters.Select(c => $"{(int)c},0,0,20,28,1,6,22\n")));
+WritePng("Fonts/basefont.png", 32, 32);
 
 #endregion
 
@@ -163,7 +177,44 @@ WriteXnb("Effects/msdf", "Microsoft.Xna.Framework.Content.EffectReader", w =>
 
 #endregion
 
+#region Data
+
+// Data/unsolvable.pbon: no seed lists, so every seed counts as unknown and none is refused.
+using (var stream = CreateFile("Data/unsolvable.pbon"))
+{
+    new SeedValidator(new Dictionary<CardGameParameters, SeedList>()).WriteTo(new PortableBinaryObjectWriter(stream));
+}
+
+// Data/journey_N.pbon: 1000 levels a file, for every level of the journey; level N is dealt from seed N with the
+// default parameters and carries the solution that the game's solver finds for it, for the journey's hints.
+var sections = Regex.Match(source, @"void InitializeSections\(\)(.*?)\n        }", RegexOptions.Singleline).Groups[1].Value;
+var levelCount = Regex.Matches(sections, @"AddJourney(?:Games|Subsection)\((\w+)").Sum(m => int.TryParse(m.Groups[1].Value, out var count)
+    ? count : int.Parse(Regex.Match(source, $@"const int {m.Groups[1].Value} = (\d+);").Groups[1].Value));
+var parameters = CardGameParameters.Create(CardGameParameters.DefaultMatchType, CardGameParameters.DefaultSuitType, CardGameParameters.DefaultDeckType);
+for (int file = 0; file * 1000 < levelCount; file++)
+{
+    var levels = Enumerable.Range(file * 1000 + 1, Math.Min(1000, levelCount - file * 1000)).AsParallel().AsOrdered().Select(seed =>
+    {
+        var game = CardGame.Create(parameters);
+        game.Generate(seed, null);
+        var solver = new GameSolver();
+        solver.SetSolverParameters(parameters);
+        return new JourneyLevelInfo(parameters, seed, solver.Solve(game) ? SolutionEncoding.Default.ToBytes(game) : null);
+    }).ToList();
+    using var stream = CreateFile($"Data/journey_{file + 1}.pbon");
+    new JourneyReaderWriter().WriteTo(stream, levels);
+}
+
+#endregion
+
 #region Files
+
+Stream CreateFile(string id)
+{
+    var path = Path.Combine(content, id);
+    Directory.CreateDirectory(Path.GetDirectoryName(path));
+    return File.Create(path);
+}
 
 void WriteText(string id, string text)
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using Android.Gms.Extensions;
 using Firebase.RemoteConfig;
 using NorreTo.Diagnostics;
 

@@ -22,9 +22,10 @@ namespace MatchSolitaire.Client
         private const string AccessTokenKey = "accessToken";
         private const string ProofKeyKey = "proofKey";
 
-        // Placeholder values: supply the application secret and the session public key.
+        // Placeholder value: supply the application secret.
         static readonly byte[] AppSecret = new byte[64];
-        static readonly byte[] EncryptedSessionPublicKey = new byte[0];
+        // The session public key of the stand-in server (stubs/GameServer holds its private key).
+        static readonly byte[] EncryptedSessionPublicKey = Convert.FromBase64String("xASwAwEAAQawggABnIVXhtqXJF81PB8qjmbImhKWXzM0J/rVDodI9FrKrJJ/8xAZ0XuV3n2ygejbheytCSeJV8lxydBc1gizYBDpUtsFhQMfOpLeh85FAKLp7GwY7dhBk0ECZtZ4Q8wPRdzX560TQTDnQDZUcYvJixYKWoXyFYeaLCX6UEM/1pfKwyyo6c97Y+O1wlLAZa2t/Ppr/s5/OIhx/mmEg4htVWQ44L8IEat28C7w7hYVCoGrdjTcK5iBvt8VtKOOfJlU+yBCxsRaKGJa4NxrMHe2ZcpYkv9wa46m22YLiwX16Gx5dhLdkFXTV3AKYOrsLiQ3nSqxLc3YRO9mO6KZMP8/B0mR3cI=");
 
         public static readonly GameClient Instance = new GameClient();
         static readonly KeyChain DefaultKeyChain = new KeyChain("com.draritia.matchsolitaire");
@@ -384,7 +385,7 @@ namespace MatchSolitaire.Client
             try
             {
                 await _messagingClient.SendMessage<RequestSecurityTokenResponseMessage>(_rstEndpointAddress, this.GetCredentials(), request, response, true);
-                if (response.ErrorCode == ErrorCode.Success)
+                if (response.ErrorCode == AuthorizationErrorCode.Success)
                 {
                     UpdateCredentials(response.AccessToken, response.ProofKey);
                     return true;
@@ -512,7 +513,7 @@ namespace MatchSolitaire.Client
                 StatsRequestMessage request = new StatsRequestMessage
                 {
                     JourneyLevel = journeyLevel,
-                    RequestFlags = requestHistogramData ? StatsRequestFlags.HistogramData : StatsRequestFlags.Default
+                    RequestFlags = requestHistogramData ? StatsRequestFlags.Histogram : StatsRequestFlags.None
                 };
 
                 StatsResponseMessage response = new StatsResponseMessage();

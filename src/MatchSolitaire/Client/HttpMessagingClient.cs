@@ -120,7 +120,7 @@ namespace MatchSolitaire.Client
             MessageCredentials credentials,
             HttpMessageBody request,
             TResponse response,
-            bool encrypt,
+            bool encrypt = false,
             int retryCount = 0) where TResponse : HttpMessageBody
         {
             Trace.Write(934255816u, "SendMessage");
@@ -368,7 +368,7 @@ namespace MatchSolitaire.Client
             }
         }
 
-        void IDisposable.Dispose()
+        public void Dispose()
         {
             Trace.Write(4101510611u);
 

@@ -58,7 +58,7 @@ namespace MatchSolitaire.Model
 			// analyzes the layout
 			foreach (CardStack cardStack in cardStacks)
 			{
-				if (cardStack.StackType == CardStackType.Complete)
+				if (cardStack.StackType == CardStackType.Completed)
 				{
 					if (completedStack == null)
 					{

@@ -237,7 +237,7 @@ namespace MatchSolitaire.Model
 					success = true;
 				}
 			}
-			else if (move.MoveType == CardMoveType.PlainMove)
+			else if (move.MoveType == CardMoveType.Move)
 			{
 				// A plain move can move on any stack
 				// Move rules apply when the stack is selected
@@ -284,7 +284,7 @@ namespace MatchSolitaire.Model
 					success = true;
 				}
 			}
-			else if (move.MoveType == CardMoveType.PlainMove)
+			else if (move.MoveType == CardMoveType.Move)
 			{
 				// A plain move can move on any stack
 				// Move rules apply when the stack is selected
@@ -334,7 +334,7 @@ namespace MatchSolitaire.Model
 				{
 					DealNextRow(false, isRedo);
 				}
-				else if (move.MoveType == CardMoveType.PlainMove || move.MoveType == CardMoveType.Match)
+				else if (move.MoveType == CardMoveType.Move || move.MoveType == CardMoveType.Match)
 				{
 					bool hasFaceDown = false;
 					var sourceOptions = new CardMove.UndoOptions[move.Sources.Count];
@@ -552,7 +552,7 @@ namespace MatchSolitaire.Model
 						Board.StockStack.Add(card);
 					}
 				}
-				else if (move.MoveType == CardMoveType.PlainMove || move.MoveType == CardMoveType.Match)
+				else if (move.MoveType == CardMoveType.Move || move.MoveType == CardMoveType.Match)
 				{
 					for (int i = move.Sources.Count - 1; i >= 0; --i)
 					{

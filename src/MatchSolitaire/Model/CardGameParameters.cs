@@ -137,12 +137,12 @@ namespace MatchSolitaire.Model
 
         public static bool IsValidType(DeckType deckType)
         {
-            return deckType >= DeckType.FiveCards && deckType <= DeckType.DoubleDeck;
+            return deckType >= DeckType.MicroDeck && deckType <= DeckType.DoubleDeck;
         } 
 
         private static int GetDeckCount(DeckType deckType)
         {
-            if (deckType == DeckType.FiveCards) return 5;
+            if (deckType == DeckType.MicroDeck) return 5;
             else if (deckType == DeckType.MiniDeck) return 8;
             else if (deckType == DeckType.HalfDeck) return 10;
             else if (deckType == DeckType.FullDeck) return 13;

@@ -1,4 +1,3 @@
-using MatchSolitaire.Audio;
 using NorreTo.Game;
 
 namespace MatchSolitaire.Model

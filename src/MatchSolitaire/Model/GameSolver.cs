@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Utility;
 
 namespace MatchSolitaire.Model
 {
@@ -427,7 +426,7 @@ namespace MatchSolitaire.Model
                 return true;
             }
 
-            if(move.MoveType == CardMoveType.Build)
+            if(move.MoveType == CardMoveType.Move)
             {
                 return move.Sources[0] == other.Sources[0];
             }
@@ -604,7 +603,7 @@ namespace MatchSolitaire.Model
 
                     break;
                 }
-                case CardMoveType.Build:
+                case CardMoveType.Move:
                 {
                     CardStack source = move.Sources[0];
                     Int32 orderedLength;

@@ -1,5 +1,4 @@
 using System;
-using ExtensionMethods;
 using NorreTo.Serialization;
 
 namespace MatchSolitaire.Model

@@ -27,7 +27,7 @@ namespace MatchSolitaire.Model
 			if(sources.Count != MatchSize)
 				return false; // Can't possibly match
 
-			if (destination.StackType != CardStackType.Waste)
+			if (destination.StackType != CardStackType.Completed)
 				return false; // Can't match anywhere but waste
 
 			// Do all sources have face up cards that match?
@@ -35,7 +35,7 @@ namespace MatchSolitaire.Model
 			Card lastCard = sources[0].TopCard;
 			foreach (CardStack stack in sources)
 			{
-				if(stack.StackType == CardStackType.Waste)
+				if(stack.StackType == CardStackType.Completed)
 				{
 					retVal = false;
 					break;

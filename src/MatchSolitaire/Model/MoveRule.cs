@@ -33,13 +33,13 @@ namespace MatchSolitaire.Model
 			if (source == destination)
 				return false; // Same stack move
 
-			if (source.StackType == CardStackType.Waste)
+			if (source.StackType == CardStackType.Completed)
 				return false; // From pick up from waste is not allowed
 
 			bool retVal = false;
 
 			// No where to put cards in the wastepile.
-			if (destination.StackType == CardStackType.Waste)
+			if (destination.StackType == CardStackType.Completed)
 				retVal = false;
 			else if (source.TopCard.IsLockedInPlace)
 				retVal = false;

@@ -175,7 +175,7 @@ namespace MatchSolitaire.View
             {
                 await startScene.ShowInstructions(
                     "See how you measure up with daily and weekly challenges!",
-                    VoiceOverKey.Challenges_Description);
+                    VoiceOverKey.None);
             }
         }
 

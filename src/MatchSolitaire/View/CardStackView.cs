@@ -187,7 +187,7 @@ namespace MatchSolitaire.View
 
                 Vector2 deal_position;
 
-                if (Stack.StackType == CardStackType.Foundation)
+                if (Stack.StackType == CardStackType.Completed)
                 {
                     deal_position = Position;
                     card.View.ShowShadow = true;

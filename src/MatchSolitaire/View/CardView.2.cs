@@ -3,9 +3,7 @@ using MatchSolitaire.Store;
 using NorreTo.Game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MatchSolitaire.Audio;
 using NorreTo.PlatformServices;
-using NorreTo.Ui;
 using Microsoft.Xna.Framework.Input.Touch;
 
 namespace MatchSolitaire.View

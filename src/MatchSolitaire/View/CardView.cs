@@ -86,10 +86,10 @@ namespace MatchSolitaire.View
 
 		private static readonly string[] SuitNames = new string[]
 		{
-			ViewModel.LocalizableString.WillLocalize("DIAMONDS"),
-			ViewModel.LocalizableString.WillLocalize("SPADES"),
-			ViewModel.LocalizableString.WillLocalize("HEARTS"),
-			ViewModel.LocalizableString.WillLocalize("CLUBS")
+			LocalizableString.WillLocalize("DIAMONDS"),
+			LocalizableString.WillLocalize("SPADES"),
+			LocalizableString.WillLocalize("HEARTS"),
+			LocalizableString.WillLocalize("CLUBS")
 		};
 
 		public static string GetSuitName(CardSuit suit)

@@ -49,7 +49,7 @@ namespace MatchSolitaire.View
             {
                 var bounds = RenderBounds;
                 var position = new Vector2(bounds.Right - 12, bounds.Top + 15);
-                context.DrawTexture(Theme.CounterBackgroundTexture, position, Theme.CounterBackgroundColor * Opacity, origin: Origin.Center, scale: new Vector2(0.75f));
+                context.DrawTexture(Theme.CounterBackgroundTexture, position, Theme.CounterBackgroundColor * Opacity, Angle.Zero, origin: Origin.Center, scale: new Vector2(0.75f));
                 context.DrawText(_multiplierDrawInfo, new Vector2(position.X, position.Y), Theme.CounterForegroundColor * Opacity, Origin.Center, Vector2.One);
             }
         }

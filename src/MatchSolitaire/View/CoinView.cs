@@ -184,11 +184,11 @@ namespace MatchSolitaire.View
 
             base.Draw(context, gameTime);
             var center = RenderBounds.Center.ToVector2();
-            context.DrawTexture(Theme.CoinTexture, new Vector2(0, center.Y), Color.White, origin: Origin.MiddleLeft, scale: new Vector2(0.4f) * _countScale);
+            context.DrawTexture(Theme.CoinTexture, new Vector2(0, center.Y), Color.White, Angle.Zero, origin: Origin.MiddleLeft, scale: new Vector2(0.4f) * _countScale);
             context.DrawText(_countDrawInfo, new Vector2(40, center.Y), Theme.NormalTextColor, Origin.MiddleLeft, _countScale);
             if (_showStoreButton)
             {
-                context.DrawTexture(Theme.StoreButtonTexture, new Vector2(Size.Width - 18, center.Y), Theme.AccentColor2, origin: Origin.Center, scale: new Vector2(0.4f) * _countScale);
+                context.DrawTexture(Theme.StoreButtonTexture, new Vector2(Size.Width - 18, center.Y), Theme.AccentColor2, Angle.Zero, origin: Origin.Center, scale: new Vector2(0.4f) * _countScale);
             }
         }
 

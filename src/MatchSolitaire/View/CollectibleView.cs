@@ -539,6 +539,14 @@ namespace MatchSolitaire.View
         /// Returns the total duration of the animation required to unlock a collectible.
         /// </summary>
         /// <returns>The total animation duration.</returns>
+        /// <summary>
+        /// Refreshes the view after the player's statistics changed; the unlocked state is read from the theme.
+        /// </summary>
+        public void UpdatePlayerStatistics(PlayerStatistics playerStatistics)
+        {
+            Invalidate();
+        }
+
         public TimeSpan GetTotalAnimationDuration()
         {
             TimeSpan totalDuration = TimeSpan.Zero;

@@ -157,7 +157,7 @@ namespace MatchSolitaire.View
 
         async void DoIntro()
         {
-            await StartScene.ShowInstructions("Win stars to unlock new characters!", VoiceOverKey.Characters_Description);
+            await StartScene.ShowInstructions("Win stars to unlock new characters!", VoiceOverKey.None);
         }
 
         void UpdateState()

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using Android.Graphics;
 using MatchSolitaire.ViewModel;
 using MatchSolitaire.Client;
 using MatchSolitaire.Protocol;
@@ -38,32 +37,32 @@ namespace MatchSolitaire.View
             };
             _view.AddChild(_layout);
             
-            AddHyperlink(MatchSolitaire.ViewModel.LocalizableString.Localize("CHAT"), MatchSolitaire.ViewModel.LocalizableString.Localize("CHAT ON DISCORD"), Theme.DiscordIconTexture, () =>
+            AddHyperlink(LocalizableString.Localize("CHAT"), LocalizableString.Localize("CHAT ON DISCORD"), Theme.DiscordIconTexture, () =>
                 {
                     UriNavigator.NavigateToUrl("https://discord.gg/example");
                 }, closeView: true);
 
-            AddHyperlink(MatchSolitaire.ViewModel.LocalizableString.Localize("WATCH"), MatchSolitaire.ViewModel.LocalizableString.Localize("WATCH US ON TWITCH"), Theme.TwitchIconTexture, () =>
+            AddHyperlink(LocalizableString.Localize("WATCH"), LocalizableString.Localize("WATCH US ON TWITCH"), Theme.TwitchIconTexture, () =>
                 {
                     UriNavigator.NavigateToUrl("https://www.twitch.tv/examplegamestudio");
                 }, closeView: true);
 
-            AddHyperlink(MatchSolitaire.ViewModel.LocalizableString.Localize("FOLLOW"), MatchSolitaire.ViewModel.LocalizableString.Localize("FIND US ON FACEBOOK"), Theme.FacebookIconTexture, () =>
+            AddHyperlink(LocalizableString.Localize("FOLLOW"), LocalizableString.Localize("FIND US ON FACEBOOK"), Theme.FacebookIconTexture, () =>
                 {
                     UriNavigator.NavigateToUrl("https://facebook.com/examplegamestudio");
                 }, closeView: true);
 
-            AddHyperlink(MatchSolitaire.ViewModel.LocalizableString.Localize("GIFT"), MatchSolitaire.ViewModel.LocalizableString.Localize("SEND A GIFT"), Theme.GiftIconTexture, () =>
+            AddHyperlink(LocalizableString.Localize("GIFT"), LocalizableString.Localize("SEND A GIFT"), Theme.GiftIconTexture, () =>
                 {
                     GiftButton_Tapped();    
                 }, closeView: false);
 
-            AddHyperlink(MatchSolitaire.ViewModel.LocalizableString.Localize("INVITE"), MatchSolitaire.ViewModel.LocalizableString.Localize("100 FREE COINS"), Theme.InviteIconTexture, () =>
+            AddHyperlink(LocalizableString.Localize("INVITE"), LocalizableString.Localize("100 FREE COINS"), Theme.InviteIconTexture, () =>
                 {
                     InviteButton_Tapped();
                 }, closeView: false);
 
-            AddHyperlink(MatchSolitaire.ViewModel.LocalizableString.Localize("RATE"), MatchSolitaire.ViewModel.LocalizableString.Localize("SHARE THE LOVE"), Theme.RateIconTexture, FeedbackManager.Instance.LaunchAppStoreRating, closeView: true);
+            AddHyperlink(LocalizableString.Localize("RATE"), LocalizableString.Localize("SHARE THE LOVE"), Theme.RateIconTexture, FeedbackManager.Instance.LaunchAppStoreRating, closeView: true);
 
             _instructionsView = new InstructionsView()
             {
@@ -101,19 +100,19 @@ namespace MatchSolitaire.View
 			var urlTask = InvitationManager.Instance.TryGetRewardedInvitationUrlAsync();
 
 			await ShowInstructions(
-				text: MatchSolitaire.ViewModel.LocalizableString.FormatPlural(
+				text: LocalizableString.FormatPlural(
                     "INVITE A FRIEND AND EACH OF YOU WILL GET {0} COIN WHEN THEY TRY MATCH SOLITAIRE!",
                     "INVITE A FRIEND AND EACH OF YOU WILL GET {0} COINS WHEN THEY TRY MATCH SOLITAIRE!",
 					100
 				),
 				lightDismiss: true,
-				buttonText: MatchSolitaire.ViewModel.LocalizableString.Localize("GOT IT")
+				buttonText: LocalizableString.Localize("GOT IT")
 			);
 
 			var result = await urlTask;
 			if (result.Success)
 			{
-				if (await ShareManager.TryShareUrlAsync(result.Value.ToString(), "Match Solitaire", MatchSolitaire.ViewModel.LocalizableString.Localize("Have you met your match? Check out Match Solitaire!")))
+				if (await ShareManager.TryShareUrlAsync(result.Value.ToString(), "Match Solitaire", LocalizableString.Localize("Have you met your match? Check out Match Solitaire!")))
 				{
 					await ShowInstructions(
                         text: LocalizableString.Localize("DONE!\nYOU'LL GET YOUR REWARD WHEN YOUR FRIEND USES YOUR LINK TO PLAY THE GAME. "),

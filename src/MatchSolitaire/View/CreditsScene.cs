@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.States;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using MatchSolitaire.Analytics;

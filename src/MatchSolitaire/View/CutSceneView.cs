@@ -167,7 +167,7 @@ namespace MatchSolitaire.View
         void OnShow()
         {
             // Play music.
-            SoundPlayerQueue.Default.Play(Theme.ChallengeWinMusic, looped: false);
+            SoundPlayerQueue.Default.Play(Theme.ChallengeWinMusic, loop: false);
         }
 
         void OnHide()

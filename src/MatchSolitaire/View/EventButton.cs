@@ -160,7 +160,7 @@ namespace MatchSolitaire.View
             {
                 var bounds = RenderBounds;
                 var center = bounds.Center.ToVector2();
-                context.DrawTexture(Theme.CoinBackgroundTexture, center, Theme.ImageTintColor * Opacity, origin: Origin.Center, scale: new Vector2(0.75f));
+                context.DrawTexture(Theme.CoinBackgroundTexture, center, Theme.ImageTintColor * Opacity, Angle.Zero, origin: Origin.Center, scale: new Vector2(0.75f));
             }
 
             if (_drawState == DrawState.InProgress)
@@ -180,8 +180,8 @@ namespace MatchSolitaire.View
                 {
                     var bounds = RenderBounds;
                     var position = new Vector2(bounds.Right - 12, bounds.Top + 15);
-                    context.DrawTexture(Theme.CounterBackgroundTexture, position, Theme.CounterBackgroundColor * Opacity, origin: Origin.Center, scale: new Vector2(0.75f));
-                    context.DrawTexture(Theme.TicketTexture, new Vector2(position.X, position.Y), Theme.CounterForegroundColor * Opacity, origin: Origin.Center, scale: new Vector2(0.5f));
+                    context.DrawTexture(Theme.CounterBackgroundTexture, position, Theme.CounterBackgroundColor * Opacity, Angle.Zero, origin: Origin.Center, scale: new Vector2(0.75f));
+                    context.DrawTexture(Theme.TicketTexture, new Vector2(position.X, position.Y), Theme.CounterForegroundColor * Opacity, Angle.Zero, origin: Origin.Center, scale: new Vector2(0.5f));
                 }
             }
             else if (_drawState == DrawState.Complete)
@@ -192,7 +192,7 @@ namespace MatchSolitaire.View
                     var center = bounds.Center.ToVector2();
                     context.DrawTexture(_winningTeamTexture,
                         center,
-                        _winningTeamColor * Opacity,
+                        _winningTeamColor * Opacity, Angle.Zero,
                         origin: Origin.Center,
                         scale: Vector2.One);
                 }

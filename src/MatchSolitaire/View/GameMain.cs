@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Game.Hid.Touch;
 using NorreTo.PlatformServices;
 using MatchSolitaire.Localization;
 using MatchSolitaire.ViewModel;
@@ -113,7 +112,7 @@ namespace MatchSolitaire.View
             AccessibilitySettings.Instance.Reset();
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             Trace.Write(WellKnownTraceSource.Debug, nameof(OnExiting));
 

@@ -193,7 +193,7 @@ namespace MatchSolitaire.View
 
 			// Show the panel.
 			this.Visible = true;
-			this.Scene.SetModalControl(this, enableModality: true, modalOverlayColor: Theme.ControlBackgroundColor, autoHideOnTouch: true);
+			this.Scene.SetModalControl(this, true, Theme.ControlBackgroundColor);
 		}
 
 		public void Hide()
@@ -209,7 +209,7 @@ namespace MatchSolitaire.View
 			{
 				Hide();
 			}
-			else if (button == GameMenuButton.Extract)
+			else if (button == GameMenuButton.SkipGame)
 			{
 				Hide();
 			}

@@ -693,7 +693,7 @@ namespace MatchSolitaire.View
                 if (wasShown)
                 {
                     // Award ten coins for watching an ad
-                    Reward reward = Reward.CreateCoinReward();
+                    Reward reward = Reward.CreateCoinReward(10);
                     Journey.Main.CollectReward(reward);
 
                     AnalyticsManager.Instance.EarnReward(
@@ -1024,7 +1024,7 @@ namespace MatchSolitaire.View
             int f = 0;
             foreach (CardMove move in moves)
             {
-                if (move.MoveType != CardMoveType.PlaceSeed
+                if (move.MoveType != CardMoveType.Move
                     && move.MoveType != CardMoveType.Match
                     && move.MoveType != CardMoveType.Deal)
                 {

@@ -194,7 +194,7 @@ namespace MatchSolitaire.View
             if (amount > 0)
             {
                 CreatePromoCodeResult result = await GameClient.Instance.TryCreatePromoCodeAsync(amount);
-                if (result.ErrorCode == Protocol.ErrorCode.Success)
+                if (result.ErrorCode == ErrorCode.Success)
                 {
                     ulong promoCode = result.PromoCode;
                     Uri url = new Uri($"https://gifts.example/redeem?code={promoCode}");

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using MatchSolitaire.Localization;
 using MatchSolitaire.ViewModel;
 
 namespace MatchSolitaire.View
@@ -97,7 +96,7 @@ namespace MatchSolitaire.View
         {
             base.Draw(context, gameTime);
             Color foregroundColor = ForegroundColor;
-            context.DrawLine(new Vector2(_barsLeft, Size.Height), new Vector2(_barsRight, Size.Height), foregroundColor);
+            context.DrawLine(new Vector2(_barsLeft, Size.Height), new Vector2(_barsRight, Size.Height), foregroundColor, 1);
             var bars = _bars;
             if (bars != null)
             {

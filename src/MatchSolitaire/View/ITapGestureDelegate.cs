@@ -1,5 +1,4 @@
 using NorreTo.Game;
-using MatchSolitaire.Audio;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Screens;
 using NorreTo.Diagnostics;
 using Microsoft.Xna.Framework;
 using MatchSolitaire.ViewModel;
@@ -155,7 +154,7 @@ namespace MatchSolitaire.View
         /// </summary>
         void Close(ButtonId result)
         {
-            Trace.Write("Closed modal instructions view.");
+            Trace.Write(WellKnownTraceSource.Debug, "Closed modal instructions view.");
 
             if (Scene.ModalControl != null)
                 Scene.ModalControl = null;
@@ -208,7 +207,7 @@ namespace MatchSolitaire.View
             
             _textBlock.LineBreakMode = LocalizableString.LineBreakMode;
             _textBlock.Text = text;
-            Trace.Write($"Showing modal instructions view, '{text}'...");
+            Trace.Write(WellKnownTraceSource.Debug, $"Showing modal instructions view, '{text}'...");
 
             _lightDismissEnabled = lightDismiss.HasValue ? lightDismiss.Value : buttonText == null;
 
@@ -232,7 +231,7 @@ namespace MatchSolitaire.View
                 _okButton.Visible = true;
                 _okButton.Enabled = true;
 
-                Trace.Write($"Added button with text '{buttonText}'");
+                Trace.Write(WellKnownTraceSource.Debug, $"Added button with text '{buttonText}'");
             }
             else
             {

@@ -107,7 +107,7 @@ namespace MatchSolitaire.View
 
         void StartJourney(JourneySection journeySection)
         {
-            StartScene.StartJourney(journeySection);
+            StartScene.StartJourney();
         }
 
         JourneyStartScene StartScene

@@ -139,7 +139,7 @@ namespace MatchSolitaire.View
         {
             base.Draw(context, gameTime);
 
-            context.DrawRectangleOutline(RenderBounds, Theme.AccentColor);
+            context.DrawRectangleOutline(RenderBounds, Theme.AccentColor, 1);
         }
 
         internal void ApplyThemeMode()
@@ -199,7 +199,7 @@ namespace MatchSolitaire.View
             {
                 Hide();
             }
-            else if (button == GameMenuButton.Share)
+            else if (button == GameMenuButton.Hint)
             {
                 _showDetailedName = !_showDetailedName;
             }

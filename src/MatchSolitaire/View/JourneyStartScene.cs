@@ -78,7 +78,7 @@ namespace MatchSolitaire.View
             _coinView = new CoinView(true) { Origin = Origin.MiddleLeft, TappedAction = CoinView_Tapped };
             AddChild(_coinView);
 
-            _gleamSpriteBatch = new SpriteBatch<GleamSprite>(zIndex: 0);
+            _gleamSpriteBatch = new SpriteBatch<GleamSprite>(0);
 
             _flipView = new FlipView()
             {
@@ -140,7 +140,7 @@ namespace MatchSolitaire.View
 
             _rewardSpriteBatch = new SpriteBatchControl<RewardSprite>();
             AddChild(_rewardSpriteBatch);
-            _particleEmitter = new CardParticleEmitter(maximumActiveParticles: 500);
+            _particleEmitter = new CardParticleEmitter(500);
             AddChild(_particleEmitter);
 
             _gameTimer = new GameTimer();
@@ -340,7 +340,7 @@ namespace MatchSolitaire.View
                 if (spr.IsVisible)
                 {
                     spr.Translation = parallax;
-                    context.DrawLine(spr.StringTop + parallax, spr.StringAngle, spr.StringLength, Color.White * 0.25f);
+                    context.DrawLine(spr.StringTop + parallax, spr.StringAngle, spr.StringLength, Color.White * 0.25f, 1);
                 }
             }
             _gleamSpriteBatch.Draw(context, gameTime);
@@ -472,7 +472,7 @@ namespace MatchSolitaire.View
                 return false;
             }
             Uri baseUri = GameMain.PlayLaunchUriBase;
-            if (!baseUri.IsPrefixOf(url, ignoreCase: true))
+            if (!baseUri.IsPrefixOf(url, true))
             {
                 return false;
             }
@@ -639,7 +639,7 @@ namespace MatchSolitaire.View
                 randomiserSprite.Scale = new Vector2(0.5f);
 
                 _gameTimer.Delay(
-                    delay: TimeSpan.FromMilliseconds(coinSpacing * i * speedMultiplier),
+                    duration: TimeSpan.FromMilliseconds(coinSpacing * i * speedMultiplier),
                     action: () => {
                         _rewardSpriteBatch.Add(randomiserSprite);
                         randomiserSprite.FlyTo(flyToPosition, speedMultiplier);
@@ -647,7 +647,7 @@ namespace MatchSolitaire.View
 
                 TimeSpan delay = TimeSpan.FromMilliseconds((1000 + coinSpacing * i) * speedMultiplier);
                 _gameTimer.Delay(
-                    delay: delay,
+                    duration: delay,
                     action: () => {
                         SoundService.Instance.Play(Theme.CollectCoinSound);
                     });
@@ -824,7 +824,7 @@ namespace MatchSolitaire.View
                     Vector2 stringBottom = new Vector2(b.Left + sampleX, _random.Next(b.Top + 20, b.Bottom));
                     Vector2 stringTop = new Vector2(stringBottom.X, b.Top);
                     gleam.StringTop = stringTop;
-                    gleam.TranslateFrom(stringTop, stringBottom, TimeSpan.Zero, TimeSpan.FromMilliseconds(_random.Next(750, 1250)), easing: new BackEase(EasingMode.EaseInOut));
+                    gleam.TranslateFrom(stringTop, stringBottom, TimeSpan.Zero, TimeSpan.FromMilliseconds(_random.Next(750, 1250)), ease: new BackEase(EasingMode.EaseInOut));
                     gleam.Swing(Angle.FromDegrees(_random.Next(10, 20)), TimeSpan.FromMilliseconds(_random.Next(0, 750)));
                     float distanceFromCenter = stringBottom.Y - stringTop.Y;
                     gleam.Scale = new Vector2((float)(0.5 + 2f * (distanceFromCenter / WindowBounds.Height) * _random.NextDouble()));
@@ -847,7 +847,7 @@ namespace MatchSolitaire.View
         {
             foreach (GleamSprite gleam in _gleamSpriteBatch)
             {
-                gleam.TranslateFrom(gleam.Position, gleam.StringTop, TimeSpan.Zero, TimeSpan.FromMilliseconds(350), easing: new BackEase(EasingMode.EaseIn), action: () =>
+                gleam.TranslateFrom(gleam.Position, gleam.StringTop, TimeSpan.Zero, TimeSpan.FromMilliseconds(350), ease: new BackEase(EasingMode.EaseIn), endAction: () =>
                 {
                     gleam.StopAnimation();
                     gleam.Reset();

@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using NorreTo.Game.Services;
 using MatchSolitaire.ViewModel;
 
 namespace MatchSolitaire.View

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
-using NorreTo.Game.Utilities;
 using MatchSolitaire.Client;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
@@ -224,8 +223,8 @@ namespace MatchSolitaire.View
         private async void DoIntro()
         {
             await _gameTimer.DelayAsync(TimeSpan.FromSeconds(0.25));
-            await StartScene.ShowInstructions(LocalizableString.Localize(@"HERE YOU'LL FIND LEVELS RANGING FROM CASUAL RELAX TO MIND-BENDING OVERLOAD"), voiceOverKey: VoiceOverKey.Levels_Description, unskippable: true);
-            await StartScene.ShowInstructions(LocalizableString.Localize(@"YOU CAN ALWAYS SWIPE BACK TO PLAY THE MAIN JOURNEY!"), new Vector2(), buttonLabel: LocalizableString.Localize(@"GOT IT"));
+            await StartScene.ShowInstructions(LocalizableString.Localize(@"HERE YOU'LL FIND LEVELS RANGING FROM CASUAL RELAX TO MIND-BENDING OVERLOAD"), voiceOverKey: VoiceOverKey.Levels_Description);
+            await StartScene.ShowInstructions(LocalizableString.Localize(@"YOU CAN ALWAYS SWIPE BACK TO PLAY THE MAIN JOURNEY!"), new Vector2(), buttonText: LocalizableString.Localize(@"GOT IT"));
         }
 
         private static void UpdateTile(AdventureTileView tileView, LevelGenerator levelGenerator)
@@ -281,8 +280,8 @@ namespace MatchSolitaire.View
             var sourceControlBounds = GetNestedControlBounds(sourceControl);
             var rewardStart = sourceControlBounds.Center.ToVector2();
 
-            sourceControl.ScaleTo(new Vector2(0.8f), TimeSpan.Zero, TimeSpan.FromMilliseconds(500 * speedMultiplier), easingFunction: new CubicEase(EasingMode.EaseOut), alignace: false, callback: () =>
-                sourceControl.ScaleTo(Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(100 * speedMultiplier), easingFunction: new CubicEase(EasingMode.EaseIn), alignace: false, callback: () =>
+            sourceControl.ScaleTo(new Vector2(0.8f), TimeSpan.Zero, TimeSpan.FromMilliseconds(500 * speedMultiplier), ease: new CubicEase(EasingMode.EaseOut), endAction: () =>
+                sourceControl.ScaleTo(Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(100 * speedMultiplier), ease: new CubicEase(EasingMode.EaseIn), endAction: () =>
                 {
                     _particleEmitter.TriggerSparkleEffect(sourceControlBounds, Color.White);
                 })

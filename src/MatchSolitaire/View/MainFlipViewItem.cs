@@ -628,7 +628,7 @@ namespace MatchSolitaire.View
 			string nextQuote = collectibleView.CollectibleTheme.GetNextQuote();
 			if (nextQuote != null)
 			{
-                await StartScene.ShowInstructions(nextQuote, Vector2.Zero, VoiceOverKey.None, true, autoDismiss: true, autoDismissDelay: TimeSpan.FromSeconds(5));
+                await StartScene.ShowInstructions(nextQuote, Vector2.Zero, VoiceOverKey.None, true, closeAfter: TimeSpan.FromSeconds(5));
             }
 		}
 
@@ -1070,8 +1070,8 @@ namespace MatchSolitaire.View
 				sourceControl.ScaleTo(Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(100 * speedMultiplier), null, () =>
 				{
 					_particleEmitter.TriggerSparkleEffect(sourceControl.Bounds, Color.White);
-				}, new CubicEase(EasingMode.EaseIn), sameThreadContinuation: false),
-				new CubicEase(EasingMode.EaseOut), sameThreadContinuation: false);
+				}, new CubicEase(EasingMode.EaseIn)),
+				new CubicEase(EasingMode.EaseOut));
 
 			// Fountain of star rewardSprites from star burst position.
 			Vector2 coinViewFlyToPosition = StartScene.GetCoinFlyToPosition(_rewardSpriteBatch);
@@ -1122,10 +1122,10 @@ namespace MatchSolitaire.View
 			_bonusView.Text = text;
 			_bonusView.TranslateFromDelta(Vector2.Zero, new Vector2(0, -250), TimeSpan.Zero, TimeSpan.FromMilliseconds(1000), () =>
 				_bonusView.Visible = true,
-				easingFunction: new CubicEase(EasingMode.EaseOut), sameThreadContinuation: false);
+				ease: new CubicEase(EasingMode.EaseOut));
 			_bonusView.FadeFrom(1, 0, TimeSpan.FromMilliseconds(1250), TimeSpan.FromMilliseconds(500), null,
 				() => _bonusView.Visible = false,
-				new CubicEase(EasingMode.None), sameThreadContinuation: false);
+				new CubicEase(EasingMode.None));
 		}
 
         // Begin tutorial functions.

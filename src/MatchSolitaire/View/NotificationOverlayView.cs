@@ -41,7 +41,7 @@ namespace MatchSolitaire.View
                 ForegroundColor = Theme.NormalTextColor,
                 Origin = Origin.MiddleLeft,
                 TextOrigin = Origin.Center,
-                LineBreakMode = MatchSolitaire.ViewModel.LocalizableString.LineBreakMode,
+                LineBreakMode = LocalizableString.LineBreakMode,
             };
             AddChild(_messageTextBlock);
 
@@ -57,8 +57,8 @@ namespace MatchSolitaire.View
                 Font = Theme.LargeFont,
                 Origin = Origin.Center,
                 TextOrigin = Origin.Center,
-                Text = MatchSolitaire.ViewModel.LocalizableString.Localize("HELP"),
-                Caption = MatchSolitaire.ViewModel.LocalizableString.Localize("TIPS AND DEMOS ONLINE"),
+                Text = LocalizableString.Localize("HELP"),
+                Caption = LocalizableString.Localize("TIPS AND DEMOS ONLINE"),
                 TappedAction = Button_Tapped,
                 HitTestVisible = true,
             };
@@ -121,7 +121,7 @@ namespace MatchSolitaire.View
             }
         }
 
-        public void Show(string message, TextureAsset icon)
+        public void Show(string message = null, TextureAsset icon = null)
         {
             _isHiding = false;
 
@@ -132,7 +132,7 @@ namespace MatchSolitaire.View
             TranslateToDelta(new Vector2(0, Size.Height), TimeSpan.Zero, TimeSpan.FromMilliseconds(250), () =>
             {
                 Visible = true;
-            }, easing: new CubicEase(EasingMode.EaseOut));
+            }, ease: new CubicEase(EasingMode.EaseOut));
 
 
             if (message == null)
@@ -167,7 +167,7 @@ namespace MatchSolitaire.View
             TranslateToDelta(Vector2.Zero, TimeSpan.Zero, TimeSpan.FromMilliseconds(250), null, () =>
             {
                 Visible = false;
-            }, easing: new CubicEase(EasingMode.EaseOut));
+            }, ease: new CubicEase(EasingMode.EaseOut));
 
             _gleamOverlaySpriteBatch.Enabled = false;
             _gleamOverlaySpriteBatch.Visible = false;

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Game.Hid.Touch;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;

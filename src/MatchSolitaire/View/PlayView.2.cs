@@ -6,9 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Logging;
 using MatchSolitaire.Model;
-using MatchSolitaire.View.Theme;
 using MatchSolitaire.ViewModel;
 using Xna = Microsoft.Xna.Framework;
 
@@ -74,7 +72,7 @@ namespace MatchSolitaire.View
 
             _highlighterCardView = null;
 
-            SetSeedView(animate: false);
+            SetSeedView(detailed: false);
 
             // Determine seed status
             if (_isFreePlay)
@@ -314,12 +312,12 @@ namespace MatchSolitaire.View
 
             var moves = _game.GetMoves();
 
-            Trace.Write($"ReplayGame: MoveCount: {moveCount}");
+            Trace.Write(WellKnownTraceSource.Debug, $"ReplayGame: MoveCount: {moveCount}");
             int i = 0;
             foreach (var move in moves)
             {
                 i++;
-                Trace.Write($"Move({i}): {move}");
+                Trace.Write(WellKnownTraceSource.Debug, $"Move({i}): {move}");
             }
 
             int undoCount = 0;
@@ -482,7 +480,7 @@ namespace MatchSolitaire.View
                 int runningMs = 0;
                 foreach (var cardView in cardViews)
                 {
-                    cardView.StartDeal(dealt: true, delay: TimeSpan.FromMilliseconds(runningMs), duration: TimeSpan.Zero, easingFunction: null);
+                    cardView.StartDeal(faceDown: true, animationDelay: TimeSpan.FromMilliseconds(runningMs), flipDuration: TimeSpan.Zero, ease: null);
                     runningMs += deltaMs;
                 }
             }
@@ -517,7 +515,7 @@ namespace MatchSolitaire.View
                         if (cardView.Stack.StackType == CardStackType.Playing || cardView.Stack.StackType == CardStackType.Freecell)
                             delay = TimeSpan.FromMilliseconds((maxStackCount - i) * deltaMs);
 
-                        cardView2.StartDeal(dealt: false, delay: delay, duration: TimeSpan.Zero, easingFunction: new BackEase(EasingMode.EaseOut));
+                        cardView2.StartDeal(faceDown: false, animationDelay: delay, flipDuration: TimeSpan.Zero, ease: new BackEase(EasingMode.EaseOut));
                         cardView2.Position = new Xna.Vector2(cardView.Position.X, windowBounds.Top - cardView2.Size.Height);
                         i++;
                     }
@@ -557,12 +555,12 @@ namespace MatchSolitaire.View
 
         }
 
-        void PointAtControl(Control control, Xna.Vector2 tailOffset = default, Xna.Vector2 headOffset = default)
+        void PointAtControl(Control control, Xna.Vector2 pointOffset = default, Xna.Vector2 arrowOffset = default)
         {
             _pointAtControl = control;
             _pointAtSprite = null;
-            _pointAtTailOffset = tailOffset;
-            _pointAtHeadOffset = headOffset;
+            _pointAtTailOffset = pointOffset;
+            _pointAtHeadOffset = arrowOffset;
 
             if (control == null)
             {
@@ -710,7 +708,7 @@ namespace MatchSolitaire.View
             {
                 UpdateMovableCards(selectFreeCells: true);
                 UpdateHighlighter();
-                StartAvailableMovesAnimation(immediate: false, delay: default);
+                StartAvailableMovesAnimation(delay: default);
             }
         }
 

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using NorreTo.Game;
-using MatchSolitaire.GameServices;
-using MatchSolitaire.Gateways;
 using MatchSolitaire.Model;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;

@@ -4,13 +4,10 @@ using System.Threading.Tasks;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
 using NorreTo.PlatformServices;
-using NorreTo.Android;
-using NorreTo.Game.Graphics;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MatchSolitaire.Android;
 using MatchSolitaire.Analytics;
 namespace MatchSolitaire.View
 {
@@ -629,7 +626,7 @@ namespace MatchSolitaire.View
 
         private void ShufflePowerUpBegin()
         {
-            ShowHint(LocalizableString.Localize("TAP A STACK TO SHUFFLE IT"), duration : TimeSpan.Zero, clearCondition : ClearHintCondition.Manual);
+            ShowHint(LocalizableString.Localize("TAP A STACK TO SHUFFLE IT"), minimumDuration : TimeSpan.Zero, clearHintCondition : ClearHintCondition.Manual);
 
             ResetMovableCards();
 

@@ -1,20 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using NorreTo.Content;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Geometry.Interpolation;
-using NorreTo.Graphics;
-using NorreTo.Graphics.Primitives;
-using NorreTo.Input;
-using NorreTo.Localization;
-using NorreTo.Platform;
 using NorreTo.Serialization;
 using MatchSolitaire.Analytics;
 using MatchSolitaire.Client;
 using MatchSolitaire.Model;
-using MatchSolitaire.View.Resources;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -39,7 +31,7 @@ namespace MatchSolitaire.View
 
                 foreach (var cardStack in _game.Board.AllStacks)
                 {
-                    if (cardStack.StackType != CardStackType.Foundation)
+                    if (cardStack.StackType != CardStackType.Completed)
                     {
                         var depth = 0;
 
@@ -77,7 +69,7 @@ namespace MatchSolitaire.View
                         HintFlags.HasShownCollectPowerUpHint.Value = true;
                         _gameTimer.DelaySeconds(0.5, () =>
                         {
-                            ShowHint(LocalizableString.Localize("NICE!") + "\r\n" + LocalizableString.Localize("THE COLLECT POWERUP COLLECTS MATCHING CARDS FROM ANYWHERE. TRY IT IF YOU GET STUCK!"), ClearHintCondition.Any, duration: TimeSpan.FromSeconds(3));
+                            ShowHint(LocalizableString.Localize("NICE!") + "\r\n" + LocalizableString.Localize("THE COLLECT POWERUP COLLECTS MATCHING CARDS FROM ANYWHERE. TRY IT IF YOU GET STUCK!"), ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(3));
                         });
                     }
 
@@ -114,7 +106,7 @@ namespace MatchSolitaire.View
             }
             else if (_hasMovesAvailable)
             {
-                StartAvailableMovesAnimation(shouldPlaySound: !isLongPress);
+                StartAvailableMovesAnimation();
             }
             else if (_isShowingHelp)
             {
@@ -454,7 +446,7 @@ namespace MatchSolitaire.View
         {
             switch (button)
             {
-                case GameMenuButton.Skip:
+                case GameMenuButton.SkipGame:
                     GameMenu_OnSkipGameButtonPressed();
                     break;
 
@@ -512,7 +504,7 @@ namespace MatchSolitaire.View
                     PointAtControl(_hintButton, pointOffset: new Vector2(0, 35), arrowOffset: new Vector2(50, 0));
                     ClearHintAfter(ClearHintCondition.Any);
 
-                    ShowHint(LocalizableString.Localize("THE REWIND BUTTON REWINDS THE HINT.") + "\r\n" + LocalizableString.Localize("TRY IT NOW!"), ClearHintCondition.Any, duration: TimeSpan.FromSeconds(1));
+                    ShowHint(LocalizableString.Localize("THE REWIND BUTTON REWINDS THE HINT.") + "\r\n" + LocalizableString.Localize("TRY IT NOW!"), ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(1));
 
                     HintFlags.HasShownRewindHint.Value = true;          // only show this once
                     HintFlags.HasShownRewindRedoHint.Value = false;     // show this instruction next time instead
@@ -566,7 +558,7 @@ namespace MatchSolitaire.View
                 // new game in quick or daily play
                 if (_gameSeries.CanStartNewGame)
                 {
-                    Trace.Write("NewGame");
+                    Trace.Write(WellKnownTraceSource.Debug, "NewGame");
 
                     var game = _gameSeries.GetNewGame();
                     _levelInfo = _gameSeries.GetLevelInfo();
@@ -589,14 +581,14 @@ namespace MatchSolitaire.View
                     if (_isFreePlay || HintFlags.EveryGameIsWinnable)
                     {
                         var result = await ShowInstructionsAsync(LocalizableString.Localize("QUIT THIS GAME?"),
-                            voiceOverKey: VoiceOverKey.None, okButtonText: LocalizableString.Localize("YES, QUIT!"), cancelOnTap: true);
+                            voiceOverKey: VoiceOverKey.None, buttonText: LocalizableString.Localize("YES, QUIT!"), lightDismiss: true);
 
                         quit = result == InstructionsView.ButtonId.Ok;
                     }
                     else
                     {
                         var result = await ShowInstructionsAsync(LocalizableString.Localize("DID YOU KNOW?") + "\r\n" + LocalizableString.Localize("EVERY GAME IS WINNABLE!"),
-                            voiceOverKey: VoiceOverKey.Utterances5_WRITE, okButtonText: LocalizableString.Localize("QUIT ANYWAY!"), cancelOnTap: true);
+                            voiceOverKey: VoiceOverKey.Hint_Winnable, buttonText: LocalizableString.Localize("QUIT ANYWAY!"), lightDismiss: true);
 
                         quit = result == InstructionsView.ButtonId.Ok;
 
@@ -705,7 +697,7 @@ namespace MatchSolitaire.View
 
         internal void OnNavigatedTo(NavigationEventArgs e)
         {
-            if (e.NavigationMode == NavigationMode.New)
+            if (e.NavigationMode == NavigationMode.Forward)
             {
                 Enabled = false;            // don't use input until the first goal animation is displayed.
                 _gameMenu.Hide();

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NorreTo.Diagnostics;
-using NorreTo.Extensions;
 using NorreTo.Game;
-using NorreTo.Input;
 using MatchSolitaire.Analytics;
 using MatchSolitaire.Model;
-using MatchSolitaire.Service;
 using MatchSolitaire.ViewModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -292,7 +289,7 @@ namespace MatchSolitaire.View
                 if (journeyLevelIndex == 4)
                 {
                     PointAtControl(_hintButton, new Vector2(0, 50));
-                    ShowHint(LocalizableString.Localize("TRY THE HINT BUTTON!"), ClearHintCondition.Any, delay: TimeSpan.FromSeconds(1));
+                    ShowHint(LocalizableString.Localize("TRY THE HINT BUTTON!"), ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(1));
                     HintFlags.HasShownHintButtonHint.Value = true;
                     HintFlags.HasShowCollectMatchHint.Value = false;
                 }
@@ -302,7 +299,7 @@ namespace MatchSolitaire.View
                     PointAtControl(_hintButton, new Vector2(0, 35), new Vector2(50, 0));
                     ShowHint(LocalizableString.Localize("THE AUTOPLAY BUTTON UNCOVERS THE NEXT MATCH.") + "\r\n" +
                         LocalizableString.Localize("TRY IT NOW!"),
-                        ClearHintCondition.Any, delay: TimeSpan.FromSeconds(1));
+                        ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(1));
                     HintFlags.HasShownHintAutoplayButtonHint.Value = true;
                     HintFlags.HasShownRewindHint.Value = false;
                     HintFlags.HasShownRewindRedoHint.Value = false;
@@ -310,7 +307,7 @@ namespace MatchSolitaire.View
                 else if (journeyLevelIndex == 6)
                 {
                     PointAtControl(_helpButton, new Vector2(0, -25));
-                    ShowHint(LocalizableString.Localize("TRY THE HELP BUTTON!"), ClearHintCondition.Any, delay: TimeSpan.FromSeconds(1));
+                    ShowHint(LocalizableString.Localize("TRY THE HELP BUTTON!"), ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(1));
                     HintFlags.HasShownHelpButtonHint.Value = false;
                     HintFlags.HasShownRewindHint.Value = false;
                     HintFlags.HasShownRewindRedoHint.Value = false;
@@ -326,7 +323,7 @@ namespace MatchSolitaire.View
                     });
                     ShowHint(LocalizableString.Localize("TAP ONCE ON A CARD TO REVEAL THE MATCHING CARDS.") + "\r\n" +
                         LocalizableString.Localize("TRY IT NOW!"),
-                        ClearHintCondition.Any, delay: TimeSpan.FromSeconds(1));
+                        ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(1));
                     HintFlags.HasShownCoinHint.Value = false;
                     HintFlags.HasShownCollectCoinHint.Value = false;
                 }
@@ -352,7 +349,7 @@ namespace MatchSolitaire.View
 
                     ShowHint(LocalizableString.Localize("OH NO!") + "\r\n" +
                         LocalizableString.Formattable($"{twylaTheme.Name} CAN'T FIND HIS FRIEND {tutuTheme.Name} ANYWHERE! CAN YOU FIND HER?"),
-                        clearHintCondition: ClearHintCondition.Any, delay: TimeSpan.FromSeconds(3));
+                        clearHintCondition: ClearHintCondition.Any, minimumDuration: TimeSpan.FromSeconds(3));
                 }
                 else if (journeyLevelIndex == 24)
                 {

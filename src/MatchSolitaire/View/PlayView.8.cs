@@ -178,7 +178,7 @@ namespace MatchSolitaire.View
             this._isShowingHint = true;
         }
 
-        void ClearHints(ClearHintCondition clearHintCondition)
+        void ClearHints(ClearHintCondition clearHintCondition = ClearHintCondition.Any)
         {
             if (this._isShowingHint)
             {

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 using NorreTo.Diagnostics;
 using NorreTo.Game;
-using NorreTo.Game.Controls.Animation;
 using NorreTo.PlatformServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -16,9 +15,6 @@ using MatchSolitaire.Analytics;
 using MatchSolitaire.Model;
 using MatchSolitaire.ViewModel;
 using Trace = NorreTo.Diagnostics.Trace;
-using NorreTo.Game.Text;
-using NorreTo.Game.Controls.Text;
-using NorreTo.Vytal;
 
 // ReSharper disable StringLiteralTypo
 // ReSharper disable InconsistentNaming

@@ -178,7 +178,7 @@ namespace MatchSolitaire.View
             base.Arrange();
 
             var center = this.RenderBounds.Center.ToVector2();
-            _settingsButton.Position = new Vector2(Bounds.Right - _settingsButton.Size.Width / 2 - 5, _settingsButton.Size.Height / 2 + 3);
+            _settingsButton.Position = new Vector2(RenderBounds.Right - _settingsButton.Size.Width / 2 - 5, _settingsButton.Size.Height / 2 + 3);
 
             _settingsMenu.Position = new Vector2(center.X, center.Y);
 
@@ -316,7 +316,7 @@ namespace MatchSolitaire.View
                     continue;
                 sprite.Translation = backgroundOffset;
                 var lineLocation = sprite.StringTop + backgroundOffset;
-                context.DrawLine(lineLocation, sprite.StringAngle, sprite.StringLength, Color.White * 0.25f);
+                context.DrawLine(lineLocation, sprite.StringAngle, sprite.StringLength, Color.White * 0.25f, 1);
             }
             _gleamSpriteBatch.Draw(context, gameTime);
 

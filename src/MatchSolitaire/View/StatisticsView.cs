@@ -40,15 +40,15 @@ namespace MatchSolitaire.View
 			_histogramView = new HistogramView() { Origin = Origin.TopCenter };
 			AddChild(_histogramView);
 
-			AddHeader(MatchSolitaire.ViewModel.LocalizableString.Localize("RANK"));
+			AddHeader(LocalizableString.Localize("RANK"));
 			_rank = AddLabel();
-			AddHeader(MatchSolitaire.ViewModel.LocalizableString.Localize("PERFECT GAMES"));
+			AddHeader(LocalizableString.Localize("PERFECT GAMES"));
 			_perfectGames = AddLabel();
-			AddHeader(MatchSolitaire.ViewModel.LocalizableString.Localize("WORLD RECORDS"));
+			AddHeader(LocalizableString.Localize("WORLD RECORDS"));
 			_worldRecords = AddLabel();
-			AddHeader(MatchSolitaire.ViewModel.LocalizableString.Localize("NEXT PLAYER LEVEL"));
+			AddHeader(LocalizableString.Localize("NEXT PLAYER LEVEL"));
 			_nextRank = AddLabel();
-			AddHeader(MatchSolitaire.ViewModel.LocalizableString.Localize("PREVIOUS PLAYER LEVEL"));
+			AddHeader(LocalizableString.Localize("PREVIOUS PLAYER LEVEL"));
 			_previousRank = AddLabel();
         }
 
@@ -134,7 +134,7 @@ namespace MatchSolitaire.View
             ScaleFrom(Vector2.Zero, Vector2.One, TimeSpan.Zero, TimeSpan.FromMilliseconds(250), () =>
             {
                 Visible = true;
-            }, easing: new CubicEase(EasingMode.EaseOut));
+            }, ease: new CubicEase(EasingMode.EaseOut));
 
             // Network Fetch once every 1 minute
             if (DateTime.UtcNow >= _nextUpdateTime)
@@ -172,7 +172,7 @@ namespace MatchSolitaire.View
                 var delta = diffPreviousLevelId;
                 if (delta == 0)
                 {
-                    _previousRank.Text = MatchSolitaire.ViewModel.LocalizableString.Localize("TIED");
+                    _previousRank.Text = LocalizableString.Localize("TIED");
                 }
                 else
                 {

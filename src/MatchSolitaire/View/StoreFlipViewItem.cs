@@ -69,9 +69,8 @@ namespace MatchSolitaire.View
             var productId = productInfo.ProductId;
             var image = Theme.StoreTileTextures[productId];
             var isNarrow = image.Height == 120;
-            var tileView = new StoreTileView
+            var tileView = new StoreTileView(productInfo)
             {
-                ProductId = productId,
                 Image = image,
                 Origin = Origin.Center,
                 IsNarrow = isNarrow,

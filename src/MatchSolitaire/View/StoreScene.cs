@@ -1,5 +1,4 @@
 using NorreTo.Game;
-using NorreTo.Game.Audio;
 using NorreTo.Game.Controls;
 using MatchSolitaire.Store;
 using MatchSolitaire.ViewModel;
@@ -210,7 +209,7 @@ namespace MatchSolitaire.View
                 if (tileView.Product != null)
                 {
                     var result = await InAppPurchaseManager.Instance.PurchaseProductAsync(tileView.Product);
-                    if (result == InAppPurchaseResult.Success)
+                    if (result == InAppPurchaseResult.InProgress)
                     {
                         Close();
                     }

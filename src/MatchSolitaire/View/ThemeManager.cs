@@ -23,12 +23,12 @@ namespace MatchSolitaire.View
 
         public TextureAsset CreateTextureAsset(string name)
         {
-            return _assetManager.AddTexture(name, noPremultiplyAlpha: false);
+            return _assetManager.AddTexture(name);
         }
         
         public TextureAsset LoadTextureAsset(string name)
         {
-            TextureAsset texture = _assetManager.AddTexture(name, noPremultiplyAlpha: false);
+            TextureAsset texture = _assetManager.AddTexture(name);
             texture.Load();
             return texture;
         }
@@ -179,6 +179,9 @@ namespace MatchSolitaire.View
         public TextureAsset StarEmptyTexture;
         public TextureAsset StarCompleteTexture;
         public TextureAsset StarProgressTexture;
+        public TextureAsset RatingStarTexture;
+        public TextureAsset SolidRatingStarTexture;
+        public TextureAsset GoldRatingStarTexture;
         public TextureAsset Match2Texture;
         public TextureAsset Match3Texture;
         public TextureAsset Match4Texture;
@@ -201,6 +204,7 @@ namespace MatchSolitaire.View
         public Scale9TextureDrawInfo ProgressOutlineTexture;
         public Scale9TextureDrawInfo ProgressFillTexture;
         public TextureAsset RoundButtonTexture;
+        public TextureAsset ButtonCircleTexture;
         public TextureAsset CounterBackgroundTexture;
         public Scale9TextureDrawInfo ButtonBackgroundTexture;
         public Scale9TextureDrawInfo ButtonBackgroundTopTexture;
@@ -231,6 +235,7 @@ namespace MatchSolitaire.View
         public readonly Vector2 SmallScrollIncrement = new Vector2(0, 40);
         public TextureAsset CommunityIconTexture;
         public TextureAsset SettingsIconTexture;
+        public TextureAsset SettingsButtonTexture;
         public TextureAsset CreditsIconTexture;
         public TextureAsset HistoryButtonTexture;
         public TextureAsset GiftIconTexture;
@@ -287,6 +292,7 @@ namespace MatchSolitaire.View
         public SoundEffectAsset JackpotIntroSound;
         public SoundEffectAsset PoofSound;
         private VoiceOverManager _voiceOverManager;
+        public readonly Dictionary<VoiceOverKey, SongAsset> VoiceOvers = new Dictionary<VoiceOverKey, SongAsset>();
         public VoiceOverManager VoiceOverManager { get { return _voiceOverManager; } }
         public readonly Dictionary<CollectibleId, CollectibleTheme> CollectibleThemes = new Dictionary<CollectibleId, CollectibleTheme>();
         public SpriteSheetAnimationTexture SmokeAnimationTexture;
@@ -312,7 +318,7 @@ namespace MatchSolitaire.View
             }
 
             MsdfEffect = Assets.AddBitmapFontEffect("Effects/msdf");
-            BaseFont = Assets.AddBitmapFont("Fonts/basefont", MsdfEffect.CreateInstance());
+            BaseFont = Assets.AddBitmapFont("Fonts/basefont", MsdfEffect.CreateInstance(4, Size.PNG));
             XSmallFont = BaseFont.CreateScale("x-small", 0.4f);
             SmallFont = BaseFont.CreateScale("small", 0.5f);
             MediumFont = BaseFont.CreateScale("medium", 0.6f);
@@ -361,6 +367,9 @@ namespace MatchSolitaire.View
             StarEmptyTexture = SpriteSheet.CreateSprite("star_empty");
             StarCompleteTexture = SpriteSheet.CreateSprite("star_complete");
             StarProgressTexture = SpriteSheet.CreateSprite("star_progress");
+            RatingStarTexture = SpriteSheet.CreateSprite("star_rating");
+            SolidRatingStarTexture = SpriteSheet.CreateSprite("star_rating_solid");
+            GoldRatingStarTexture = SpriteSheet.CreateSprite("star_rating_gold");
             Match2Texture = SpriteSheet.CreateSprite("match_2");
             Match3Texture = SpriteSheet.CreateSprite("match_3");
             Match4Texture = SpriteSheet.CreateSprite("match_4");
@@ -383,6 +392,7 @@ namespace MatchSolitaire.View
             ProgressOutlineTexture = SpriteSheet.CreateScale9TextureDrawInfo("progress_outline", new Thickness(6));
             ProgressFillTexture = SpriteSheet.CreateScale9TextureDrawInfo("progress_fill", new Thickness(6));
             RoundButtonTexture = SpriteSheet.CreateSprite("button_round");
+            ButtonCircleTexture = SpriteSheet.CreateSprite("button_circle");
             CounterBackgroundTexture = SpriteSheet.CreateSprite("powerup_counter_background");
             ButtonBackgroundTexture = SpriteSheet.CreateScale9TextureDrawInfo("button_background", new Thickness(64));
             Rectangle area = SpriteSheet.CreateSprite("button_background").SourceRectangle.Value;
@@ -427,6 +437,7 @@ namespace MatchSolitaire.View
             HorizontalBarTexture = SpriteSheet.CreateScale9TextureDrawInfo("horizontal_bar", new Thickness(0, 16, 16, 16));
             CommunityIconTexture = SpriteSheet.CreateSprite("icon_community");
             SettingsIconTexture = SpriteSheet.CreateSprite("icon_settings");
+            SettingsButtonTexture = SpriteSheet.CreateSprite("button_settings");
             CreditsIconTexture = SpriteSheet.CreateSprite("icon_credits");
             HistoryButtonTexture = SpriteSheet.CreateSprite("button_history");
             GiftIconTexture = SpriteSheet.CreateSprite("icon_gift");
@@ -552,7 +563,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/bear_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/bear_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/bear_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bear");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bear", 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_bear.png";
             collectibleTheme.Quotes = new string[] {
                 "Hugo is the world's best magician. The world's best magician who is also a bear.",
@@ -570,7 +581,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/pig_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pig_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/pig_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pig");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pig", 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pig.png";
             collectibleTheme.Quotes = new string[] {
                 "Twyla is a renowned prima ballerina. She has starred as Odette, Giselle and Juliet on the world's most famous stages.",
@@ -592,7 +603,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_platypus_0",
                 "Animations/animation_platypus_1",
-            });
+            }, 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_platypus.png";
             collectibleTheme.Quotes = new string[] {
                 "Pip is a party animal! Wait! Is a platypus even a real animal?",
@@ -611,7 +622,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/elephant_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/elephant_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/elephant_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_elephant");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_elephant", 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_elephant.png";
             collectibleTheme.Quotes = new string[] {
                 "Blossom is the world's best soccer player. She is also the best futbol player.",
@@ -628,7 +639,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/sloth_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/sloth_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/sloth_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_sloth");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_sloth", 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_sloth.png";
             collectibleTheme.Quotes = new string[] {
                 "Ringo believes in three things: peace, love and gravity.",
@@ -667,7 +678,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_hippo_0",
                 "Animations/animation_hippo_1",
-            });
+            }, 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_hippo.png";
             collectibleTheme.Quotes = new string[] {
                 "Often imitated! Never duplicated! The one! The only! Fiona!",
@@ -685,7 +696,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/dog_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/dog_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/dog_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dog");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dog", 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_dog.png";
             collectibleTheme.Quotes = new string[] {
                 "Ollie has a famous trick named after him. It's called \"Skateboard Dog\".",
@@ -703,7 +714,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/giraffe_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/giraffe_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/giraffe_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_giraffe");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_giraffe", 30);
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_giraffe.png";
             collectibleTheme.Quotes = new string[] {
                 "Duncan's grace, athleticism, and leadership make him a champion on the court.",
@@ -722,7 +733,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/chicken_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/chicken_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_chicken.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chicken");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chicken", 30);
             collectibleTheme.Quotes = new string[] {
                 "Gladys' musical inspirations are Dolly Parton, Gloria Gaynor and Chanticleer from the film \"Rock-A-Doodle\".",
                 "Gladys is always up for karaoke. But you probably guessed that.",
@@ -739,7 +750,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/penguin_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/penguin_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_penguin.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_penguin");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_penguin", 30);
             collectibleTheme.Quotes = new string[] {
                 "Some say penguins can't fly. Tell that to Dave!",
                 "Dave has never met an obstacle he can't jump.",
@@ -757,7 +768,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pigeon_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/pigeon_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pigeon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pigeon");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pigeon", 30);
             collectibleTheme.Quotes = new string[] {
                 "Sally was the first pigeon to fly in space.",
                 "Houston, we have a national hero!",
@@ -778,7 +789,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_owl_0",
                 "Animations/animation_owl_1",
-            });
+            }, 30);
             collectibleTheme.Quotes = new string[] {
                 "Hoot discovered our 10th planet but kept it to himself.",
                 "Hoot is still searching for signs of intelligent life on this planet.",
@@ -797,7 +808,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/crane_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/crane_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_crane.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_crane");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_crane", 30);
             collectibleTheme.Quotes = new string[] {
                 "The term \"birdie\" is named after Sandy.",
                 "If Sandy calls you subpar, it's a good thing.",
@@ -834,7 +845,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/rhino_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/rhino_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_rhino.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rhino");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rhino", 30);
             collectibleTheme.Quotes = new string[] {
                 "You can find Duke performing at Cozy's Bar in Eagleton.",
                 "Duke never plays anything the same way twice.",
@@ -852,7 +863,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/goat_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/goat_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_goat.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_goat");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_goat", 30);
             collectibleTheme.Quotes = new string[] {
                 "Vernon's climbing nickname is El Capitan.",
                 "Vernon climbed K2 so fast he calls it K1.5.",
@@ -870,7 +881,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/rabbit_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/rabbit_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_rabbit.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rabbit");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rabbit", 30);
             collectibleTheme.Quotes = new string[] {
                 "Jack's fans are totally rabid.",
                 "Jack smashes at least 3 guitars per concert.",
@@ -888,7 +899,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/beaver_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/beaver_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_beaver.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_beaver");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_beaver", 30);
             collectibleTheme.Quotes = new string[] {
                 "Nikola's specialty is hydroelectic power.",
                 "40th & 6th is Nikola's corner in New York City.",
@@ -906,7 +917,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/bison_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/bison_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_bison.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bison");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bison", 30);
             collectibleTheme.Quotes = new string[] {
                 "Gordon holds the record for the highest pancake flip at 10.24 meters.",
                 "Gordon purchased a maple grove in Vermont where he plans to retire.",
@@ -934,7 +945,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_lion_0",
                 "Animations/animation_lion_1",
-            });
+            }, 30);
             collectibleTheme.Quotes = new string[] {
                 "Mac recorded the fastest ever serve at Wimbledon at 265.2 km/h.",
                 "Mac's legions of fans are known as the mane-iacs.",
@@ -954,7 +965,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/turtle_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/turtle_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_turtle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_turtle");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_turtle", 30);
             collectibleTheme.Quotes = new string[] {
                 "Amelia is such a graceful flyer her nickname is The Turtle Dove.",
                 "Amelia's aircraft is known as the Spirit of the Galápagos.",
@@ -975,7 +986,7 @@ namespace MatchSolitaire.View
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dragon_2"));
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dragon_3"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_dragon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dragon");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dragon", 30);
             collectibleTheme.Quotes = new string[] {
                 "George's favorite subject is a loyal royal subject.",
                 "As the world's largest lizard, George hardly needs a fully armed battalion.",
@@ -996,7 +1007,7 @@ namespace MatchSolitaire.View
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dolphin_2"));
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dolphin_3"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_dolphin.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dolphin");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dolphin", 30);
             collectibleTheme.Quotes = new string[] {
                 "Elvin was the first performer to have a Las Vegas residency in the Bellagio fountain.",
                 "Elvin calls his ocean residence 'Gracewater'.",
@@ -1040,7 +1051,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/snail_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/snail_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_snail.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_snail");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_snail", 30);
             collectibleTheme.Quotes = new string[] {
                 "Tiny pioneered the sport of parashelling.",
                 "Tiny's lucky parachute uses the same pattern as her shell.",
@@ -1067,7 +1078,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_octopus_0",
                 "Animations/animation_octopus_1",
-            });
+            }, 30);
             collectibleTheme.Quotes = new string[] {
                 "Alice can pull 16 espresso shots at once.",
                 "Brazil produces about one-third of the world's coffee and Alice produces about 90% of Quentin's mocha breves.",
@@ -1086,7 +1097,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/chameleon_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/chameleon_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_chameleon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chameleon");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chameleon", 30);
             collectibleTheme.Quotes = new string[] {
                 "Pablo considers the entire world to be his canvas.",
                 "Pablo's Abstract No. 18 recently sold at auction for $18.7 million.",
@@ -1105,7 +1116,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/hedgehog_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/hedgehog_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_hedgehog.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_hedgehog");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_hedgehog", 30);
             collectibleTheme.Quotes = new string[] {
                 "Penny can spin her hoop 185 times per minute without breaking a spine.",
                 "The Ancient Greeks had a saying: 'The fox knows many tricks, the hedgehog, one good one.' Presumably, hooping.",
@@ -1143,7 +1154,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/otters_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/otters_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_otters.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_otters");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_otters", 30);
             collectibleTheme.Quotes = new string[] {
                 "June and Thelma hold hands while sleeping so they don't drift apart.",
                 "June  and Thelma can perform choreograph routines underwater for up to 8 minutes.",
@@ -1165,7 +1176,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_orangutan_0",
                 "Animations/animation_orangutan_1",
-            });
+            }, 30);
             collectibleTheme.Quotes = new string[] {
                 "Marcel graduated from the prestigious balloon craft program at the Sorbonne.",
                 "Marcel once recreated the Arc de Triomphe entirely of balloons.",
@@ -1184,7 +1195,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 865964, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/nessie1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_nessie.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie1");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie1", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Nessie2);
@@ -1198,7 +1209,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 865964, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/nessie2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_nessie.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie2");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie2", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Nessie3);
@@ -1212,7 +1223,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 865964, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/nessie3_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_nessie.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie3");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie3", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Nessie);
@@ -1230,7 +1241,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_nessie_0",
                 "Animations/animation_nessie_1",
-            });
+            }, 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.MythicDragon1);
@@ -1243,7 +1254,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon1_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_mythicdragon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon1");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon1", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.MythicDragon2);
@@ -1256,7 +1267,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon2_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_mythicdragon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon2");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon2", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.MythicDragon3);
@@ -1287,7 +1298,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_mythicdragon_0",
                 "Animations/animation_mythicdragon_1",
-            });
+            }, 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus1);
@@ -1301,7 +1312,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 793800, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pegasus1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pegasus.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus1");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus1", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus2);
@@ -1315,7 +1326,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 793800, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pegasus2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pegasus.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus2");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus2", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus3);
@@ -1329,7 +1340,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 793800, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pegasus3_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pegasus.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus3");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus3", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus);
@@ -1347,7 +1358,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_pegasus_0",
                 "Animations/animation_pegasus_1",
-            });
+            }, 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle1);
@@ -1361,7 +1372,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/lloodle1_loop", new AudioMarker { Sample = 100800, SampleRate = 44100 },
                 new AudioMarker { Sample = 907200, SampleRate = 44100 });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle1");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle1", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle2);
@@ -1375,7 +1386,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/lloodle2_loop", new AudioMarker { Sample = 100800, SampleRate = 44100 },
                 new AudioMarker { Sample = 907200, SampleRate = 44100 });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle2");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle2", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle3);
@@ -1389,7 +1400,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/lloodle3_loop", new AudioMarker { Sample = 100800, SampleRate = 44100 },
                 new AudioMarker { Sample = 907200, SampleRate = 44100 });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle3");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle3", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle);
@@ -1404,7 +1415,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/lloodle_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/lloodle_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix1);
@@ -1418,7 +1429,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 756000, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/phoenix1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_phoenix.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix1");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix1", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix2);
@@ -1432,7 +1443,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 756000, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/phoenix2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_phoenix.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix2");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix2", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix3);
@@ -1446,7 +1457,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 756000, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/phoenix3_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_phoenix.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix3");
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix3", 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix);
@@ -1464,7 +1475,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_phoenix_0",
                 "Animations/animation_phoenix_1",
-            });
+            }, 30);
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.FinalTrophy);

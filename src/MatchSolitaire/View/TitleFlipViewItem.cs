@@ -221,7 +221,7 @@ namespace MatchSolitaire.View
         public override void Draw(DrawContext context, GameTime gameTime)
         {
             base.Draw(context, gameTime);
-            context.DrawLine(_titleImage.Position + new Vector2(-0.5f, 0), -Angle.QuarterCircle, Size.Height, Theme.AccentColor);
+            context.DrawLine(_titleImage.Position + new Vector2(-0.5f, 0), -Angle.QuarterCircle, Size.Height, Theme.AccentColor, 1);
         }
 
         public override void OnNavigatedTo(FlipViewNavigationEventArgs navigationEventArgs)

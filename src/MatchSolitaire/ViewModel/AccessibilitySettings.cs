@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Provider;
 
 namespace MatchSolitaire.ViewModel
 {
@@ -26,9 +25,9 @@ namespace MatchSolitaire.ViewModel
                     {
                         ContentResolver contentResolver = Application.Context.ContentResolver;
                         if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
-                            _prefersReducedMotion = Settings.Global.GetFloat(contentResolver, Settings.Global.AnimatorDurationScale, 1) < 1;
+                            _prefersReducedMotion = global::Android.Provider.Settings.Global.GetFloat(contentResolver, global::Android.Provider.Settings.Global.AnimatorDurationScale, 1) < 1;
                         else
-                            _prefersReducedMotion = Settings.System.GetFloat(contentResolver, Settings.System.AnimatorDurationScale, 1) < 1;
+                            _prefersReducedMotion = global::Android.Provider.Settings.System.GetFloat(contentResolver, global::Android.Provider.Settings.System.AnimatorDurationScale, 1) < 1;
                     }
                     catch (Exception)
                     {

@@ -33,6 +33,12 @@ namespace MatchSolitaire.ViewModel
             _collectibles.Add(collectible);
         }
 
+        public bool TryGetCollectible(CollectibleId collectibleId, out Collectible collectible)
+        {
+            collectible = _collectibles.Find(c => c.Id == collectibleId);
+            return collectible != null;
+        }
+
         public CollectibleId GetNextCollectibleId()
         {
             CollectibleId collectibleId = CollectibleId.None;

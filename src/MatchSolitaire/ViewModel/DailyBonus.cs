@@ -148,7 +148,31 @@ namespace MatchSolitaire.ViewModel
 
         RandomSequenceGenerator _random;
 
+        private string GetPeriodDateString(int period)
+        {
+            return DailyChallengeBase.GetFormattedDate(BaseDateTime.AddDays(period));
+        }
+
+        public override RewardInfo GetRewardInfo()
+        {
+            var reward = Reward.CreateCoinReward(10);
+            return new RewardInfo("Daily Bonus Complete!", GetPeriodDateString(PeriodSetting), reward);
+        }
+
         #region IGameLevelInfoProvider
+
+        protected override void CreateLevelInfos()
+        {
+            var period = PeriodSetting;
+            if (period == 0)
+            {
+                period = GetCurrentPeriod();
+                PeriodSetting = period;
+            }
+
+            _random = new RandomSequenceGenerator(period, false);
+            AddLevelInfo(MatchType.Match3, DeckType.HalfDeck, SuitType.TwoSuits);
+        }
 
         private void AddLevelInfo(MatchType matchType, DeckType deckType, SuitType suitType, GameType gameType = GameType.Open)
         {

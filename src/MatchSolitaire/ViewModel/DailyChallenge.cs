@@ -249,6 +249,44 @@ namespace MatchSolitaire.ViewModel
             return date.Date.AddHours(24+3) - DateTime.Now;
         }
 
+        public DayOfWeek GetCurrentDayOfWeek()
+        {
+            return (DateTime.Now - TimeSpan.FromHours(3)).DayOfWeek; // local offset for daily time
+        }
+
+        private string GetPeriodDateString(int period)
+        {
+            return DailyChallengeBase.GetFormattedDate(BaseDateTime.AddDays(period));
+        }
+
+        /// <summary>
+        /// Gets the reward for completing the daily challenge.
+        /// </summary>
+        /// <returns>RewardInfo.</returns>
+        public override RewardInfo GetRewardInfo()
+        {
+            var reward = Reward.CreateCoinReward(20);
+            return new RewardInfo(LocalizableString.Localize("Daily Challenge Complete!"), GetPeriodDateString(PeriodSetting), reward);
+        }
+
+        /// <summary>
+        /// Creates the levels of the current period, from easy to hard, each with a chance of a power-up.
+        /// </summary>
+        protected override void CreateLevelInfos()
+        {
+            var period = PeriodSetting;
+            if (period == 0)
+            {
+                period = GetCurrentPeriod();
+                PeriodSetting = period;
+            }
+
+            _random = new RandomSequenceGenerator(period * 7919, false);
+            AddLevelInfo(MatchType.Match3, DeckType.MiniDeck, SuitType.OneSuit, GameType.Open, ChoosePowerUp(_random, 3, 1, 1, 1, 1));
+            AddLevelInfo(MatchType.Match3, DeckType.HalfDeck, SuitType.TwoSuits, GameType.Open, ChoosePowerUp(_random, 2, 1, 1, 1, 1));
+            AddLevelInfo(MatchType.Match3, DeckType.FullDeck, SuitType.TwoSuits, GameType.Open, ChoosePowerUp(_random, 1, 1, 1, 1, 1));
+        }
+
         private CollectibleId ChoosePowerUp(RandomSequenceGenerator random, int noneWeight, int sinkWeight, int wildWeight, int collectWeight, int hintWeight)
         {
             return Journey.ChoosePowerUp(random, noneWeight, sinkWeight, wildWeight, collectWeight, hintWeight);

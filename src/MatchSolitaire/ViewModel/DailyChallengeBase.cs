@@ -112,6 +112,11 @@ namespace MatchSolitaire.ViewModel
 #pragma warning restore 652
         }
 
+        protected string GetPeriodDateString(int period)
+        {
+            return GetFormattedDate(BaseDateTime.AddDays(period));
+        }
+
         public TimeSpan GetTimeRemaining()
         {
             DateTime now = DateTime.Now - TimeSpan.FromHours(3);

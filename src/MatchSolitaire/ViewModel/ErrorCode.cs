@@ -1,10 +1,3 @@
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-
 namespace MatchSolitaire.ViewModel
 {
     /// <summary>
@@ -17,6 +10,15 @@ namespace MatchSolitaire.ViewModel
 
         /// <summary>Represents a success code.</summary>
         public static readonly ErrorCode Success = 0;
+
+        /// <summary>The request could not reach the server or its answer could not be read.</summary>
+        public static readonly ErrorCode CommunicationError = -1;
+
+        /// <summary>The server requires a newer version of the game.</summary>
+        public static readonly ErrorCode UpgradeRequired = 1;
+
+        /// <summary>The link code was made on this device: it must be entered on the other one.</summary>
+        public static readonly ErrorCode LinkingLimitExceeded = 2;
 
         private readonly bool IsDefined;
         private readonly int Value;

@@ -25,7 +25,7 @@ namespace MatchSolitaire.ViewModel
         public string GetHint(JourneyLevel journeyLevel)
         {
             var game = CardGame.Create(journeyLevel.GameParameters);
-            game.Generate(journeyLevel.Seed);
+            game.Generate(journeyLevel.Seed, null);
             var moves = SolutionEncoding.Default.FromBytes(game, journeyLevel.SolutionBytes);
             var hintBuilder = new StringBuilder();
             BuildHint(game, moves, hintBuilder);
@@ -195,7 +195,7 @@ namespace MatchSolitaire.ViewModel
                 else
                 {
                     solvableGame = CardGame.Create(journeyLevel.GameParameters);
-                    solvableGame.Generate(journeyLevel.Seed);
+                    solvableGame.Generate(journeyLevel.Seed, null);
                 }
 
                 var moves = SolutionEncoding.Default.FromBytes(solvableGame, journeyLevel.SolutionBytes);

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using NorreTo.Diagnostics;
 using NorreTo.PlatformServices;
-using NorreTo.PlatformServices.IronSourceImpl;
 using MatchSolitaire.Analytics;
 using MatchSolitaire.Client;
-using MatchSolitaire.Resources;
 using MatchSolitaire.Model;
 using MatchSolitaire.Store;
 using MatchSolitaire.View;
@@ -783,7 +781,7 @@ namespace MatchSolitaire.ViewModel
             powerupCount = 0;
             foreach (var move in playerMoves)
             {
-                if (move.MoveType != CardMoveType.Unspecified && move.MoveType != CardMoveType.Match && move.MoveType != CardMoveType.Deal)
+                if (move.MoveType != CardMoveType.Move && move.MoveType != CardMoveType.Match && move.MoveType != CardMoveType.Deal)
                     ++powerupCount;
             }
 

@@ -30,7 +30,8 @@ namespace MatchSolitaire.ViewModel
 
         public int NextSeed(
             RandomSequenceGenerator random,
-            CardGameParameters cardGameParameters)
+            CardGameParameters cardGameParameters,
+            int salt = 1)
         {
             Initialize();
 
@@ -38,7 +39,7 @@ namespace MatchSolitaire.ViewModel
             int seed;
             do
             {
-                seed = random.Next() & seedMask;
+                seed = unchecked(random.Next() * salt) & seedMask;
             }
             // Cannot be 0 and must not produce an unsolvable seed for the given card game parameters.
             while ((seed == 0) || IsInvalid(cardGameParameters, seed));

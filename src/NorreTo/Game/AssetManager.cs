@@ -113,7 +113,7 @@ namespace NorreTo.Game {
                 throw new ArgumentNullException("stream");
             }
 
-            var texture = Texture2D.FromStream(_game.GraphicsDevice, stream);
+            var texture = Texture2D.FromStream(_game.GraphicsDevice, stream, DefaultColorProcessors.PremultiplyAlpha);
             var textureAsset = new TextureAsset(this, texture, TextureOwner.Self, name);
             AddAsset(textureAsset, false);
             return textureAsset;

@@ -40,6 +40,7 @@ namespace NorreTo.Game {
         // </summary>
         internal float PixelRange {
             get;
+            set;
         }
 
         // <summary>
@@ -47,6 +48,7 @@ namespace NorreTo.Game {
         // </summary>
         internal Vector2 TextureSize {
             get;
+            set;
         }
 
         // <summary>

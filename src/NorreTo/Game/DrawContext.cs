@@ -393,7 +393,7 @@ namespace NorreTo.Game
 			spriteBatch.Draw(texture.Texture2D, position,
 			                 sourceRectangle ?? texture.SourceRectangle, color * _opacity,
 			                 rotation.Radians, textureOffset,
-			                 scale, flipOptions,
+			                 scale, (SpriteEffects)flipOptions,
 			                 0.0f);
 		}
 
@@ -436,7 +436,7 @@ namespace NorreTo.Game
 			spriteBatch.Draw(texture.Texture2D, position,
 			                 sourceRectangle ?? texture.SourceRectangle, color * _opacity,
 			                 rotation.Radians, textureOffset + textureOrigin,
-			                 scale, flipOptions,
+			                 scale, (SpriteEffects)flipOptions,
 			                 0.0f);
 		}
 		#endregion

@@ -5,5 +5,7 @@ namespace NorreTo.Game
         Forward,
 
         Back,
+
+        Uninstall,
     }
 }

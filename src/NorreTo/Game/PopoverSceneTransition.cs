@@ -45,7 +45,7 @@ namespace NorreTo.Game
 
 			if (this.SceneOut != null)
 			{
-				if (this.TransitionMode == SceneTransitionMode.In)
+				if (this.TransitionMode == SceneTransitionMode.Forward)
 				{
 					// Keep the underlying scene visible.
 					this.SceneOut.Visible = true;

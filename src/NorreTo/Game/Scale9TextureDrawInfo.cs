@@ -1,5 +1,3 @@
-using NorreTo.Media;
-using NorreTo.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

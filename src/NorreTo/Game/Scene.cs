@@ -1,6 +1,4 @@
-using NorreTo.Content;
 using NorreTo.Diagnostics;
-using NorreTo.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;

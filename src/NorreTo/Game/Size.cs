@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game
 {
@@ -9,6 +10,8 @@ namespace NorreTo.Game
 
         public static readonly Size JPEG = new Size(512, 512);
 
+        public static readonly Size Empty = new Size();
+
         public int Width;
 
         public int Height;
@@ -17,6 +20,36 @@ namespace NorreTo.Game
         {
             Width = width;
             Height = height;
+        }
+
+        public Size(int size)
+            : this(size, size)
+        {
+        }
+
+        public static explicit operator Size(Point point)
+        {
+            return new Size(point.X, point.Y);
+        }
+
+        public static bool operator ==(Size a, Size b)
+        {
+            return a.Width == b.Width && a.Height == b.Height;
+        }
+
+        public static bool operator !=(Size a, Size b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Size other && this == other;
+        }
+
+        public override int GetHashCode()
+        {
+            return (Width, Height).GetHashCode();
         }
     }
 }

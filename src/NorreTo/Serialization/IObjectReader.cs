@@ -35,5 +35,9 @@ namespace NorreTo.Serialization
         byte[] ReadValueAsBytes(int byteQuota);
 
         string ReadValueAsString(int byteQuota);
+
+        System.DateTime ReadValueAsDateTime();
+
+        System.Guid ReadValueAsGuid();
     }
 }

@@ -36,6 +36,22 @@ namespace NorreTo.Serialization
 
         void WriteValue(string value);
 
+        void WriteMember(int which, int value);
+
+        void WriteMember(int which, ulong value);
+
+        void WriteMember(int which, bool value);
+
+        void WriteMember(int which, float value);
+
+        void WriteMember(int which, byte[] value);
+
+        void WriteMember(int which, string value);
+
+        void WriteMember(int which, System.DateTime value);
+
+        void WriteMember(int which, System.Guid value);
+
         void Flush();
     }
 }

@@ -1,4 +1,3 @@
-using NorreTo.Game.Graphics;
 using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game.Controls

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.Threading;
 using Microsoft.Xna.Framework;
-using NorreTo.Game.ContentAssets;
 
 namespace NorreTo.Game.Controls
 {
@@ -413,6 +412,7 @@ namespace NorreTo.Game.Controls
                     StoryboardManager.Play(
                         _itemPressedStoryboardName,
                         (newValue, _) => PressedItemInflate = newValue,
+                        null, null, TimeSpan.Zero, null,
                         animations: new[]
                         {
                             new VectorAnimations(
@@ -432,7 +432,7 @@ namespace NorreTo.Game.Controls
                 StoryboardManager.Play(
                     _itemPressedStoryboardName,
                     (newValue, _) => PressedItemInflate = newValue,
-                    _ => _pressedItemIndex = -1,
+                    _ => _pressedItemIndex = -1, null, TimeSpan.Zero, null,
                     animations: new[]
                     {
                         new VectorAnimations(

@@ -1,5 +1,4 @@
 using System;
-using NorreTo.Game.ContentAssets;
 using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game.Controls

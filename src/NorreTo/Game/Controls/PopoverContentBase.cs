@@ -1,4 +1,3 @@
-using NorreTo.Game.ContentAssets;
 
 namespace NorreTo.Game.Controls
 {

@@ -1,5 +1,4 @@
 using System;
-using NorreTo.Game.ContentAssets;
 using Microsoft.Xna.Framework;
 
 namespace NorreTo.Game.Controls
@@ -132,7 +131,7 @@ namespace NorreTo.Game.Controls
             _closeButton = new Button
             {
                 Origin = Origin.Center,
-                ImageSource = CloseButtonImage,
+                Image = CloseButtonImage,
                 ButtonDownSoundEffect = ButtonClickedSound,
                 AutoDisable = false
             };
@@ -143,7 +142,7 @@ namespace NorreTo.Game.Controls
             _backButton = new Button
             {
                 Origin = Origin.Center,
-                ImageSource = BackButtonImage,
+                Image = BackButtonImage,
                 ButtonDownSoundEffect = ButtonClickedSound,
                 AutoDisable = false,
                 Visible = false,

@@ -97,7 +97,7 @@ namespace NorreTo.Game.Controls
                 // Invoke the event.
                 if (Toggled != null)
                 {
-                    (Toggled)(this, null);
+                    Toggled(this, null);
                 }
             }
         }

@@ -1,0 +1,12 @@
+namespace MatchSolitaire.Analytics
+{
+    public enum SourceCategory
+    {
+        InAppPurchase,
+        VirtualPurchase,
+        ChestReward,
+        OfferwallReward,
+        LevelAdReward,
+        LevelReward,
+    }
+}

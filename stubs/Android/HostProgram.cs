@@ -1,0 +1,59 @@
+// The host: plays Android's part for MainActivity on MonoGame DesktopGL. It starts the activity as the launcher (or a
+// link) does, and passes on what Android would: focus and pause follow the game window's Activated/Deactivated.
+using System;
+using Android.Content;
+using Android.Runtime;
+using MatchSolitaire.Android;
+using MatchSolitaire.View;
+
+namespace Android.App
+{
+    internal static class HostProgram
+    {
+        /// <summary>Usage: MatchSolitaire [link], e.g. a shared deal https://links.example/play/...</summary>
+        public static void Main(string[] args)
+        {
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) => AndroidEnvironment.RaiseThrowable(e.ExceptionObject as Exception);
+
+            Launch(args.Length > 0 ? args[0] : null, null);
+        }
+
+        /// <summary>
+        /// Creates MainActivity with an Intent (its Data the link, if any) and calls OnCreate, which runs the game until its
+        /// window closes (Game.Run blocks on DesktopGL). <paramref name="started"/> is called once the game exists, just
+        /// before it runs; later links reach the activity through <see cref="Activity.PerformNewIntent"/>.
+        /// </summary>
+        internal static MainActivity Launch(string link, Action<MainActivity> started)
+        {
+            var activity = new MainActivity();
+            activity.Intent = new Intent(link != null ? Intent.ActionView : Intent.ActionMain, link != null ? Net.Uri.Parse(link) : null);
+
+            var resumed = false;
+            activity.ContentViewSet = () =>
+            {
+                var game = GameMain.GameInstance;
+                game.Activated += (sender, e) =>
+                {
+                    activity.PerformResume();
+                    activity.OnWindowFocusChanged(true);
+                    resumed = true;
+                };
+                game.Deactivated += (sender, e) =>
+                {
+                    activity.OnWindowFocusChanged(false);
+                    activity.PerformPause();
+                    resumed = false;
+                };
+                started?.Invoke(activity);
+            };
+
+            activity.PerformCreate(null);
+            if (resumed)
+            {
+                activity.PerformPause();
+            }
+
+            return activity;
+        }
+    }
+}
