@@ -1,9 +1,17 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using MatchSolitaire.View;
 using Xunit;
+using Xunit.Abstractions;
+
+// The game's settings and journey are one per process, and the running game's scenes handle their changes on the game
+// thread: the tests run one at a time, the game's own last, so that no other test changes them under a running game.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("MatchSolitaire.Tests.GameLastOrderer", "MatchSolitaire.Tests")]
 
 namespace MatchSolitaire.Tests
 {
@@ -134,7 +142,8 @@ namespace MatchSolitaire.Tests
 
             public override void Update(Microsoft.Xna.Framework.GameTime gameTime)
             {
-                while (_work.TryTake(out var action))
+                // Only the work queued before this frame: work queued while it runs waits for the next frame.
+                for (var count = _work.Count; count > 0 && _work.TryTake(out var action); count--)
                 {
                     action();
                 }
@@ -145,5 +154,13 @@ namespace MatchSolitaire.Tests
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameFixture>
     {
+    }
+
+    public class GameLastOrderer : ITestCollectionOrderer
+    {
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(collection => collection.DisplayName == "Game");
+        }
     }
 }

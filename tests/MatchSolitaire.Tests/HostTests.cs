@@ -53,6 +53,15 @@ namespace MatchSolitaire.Tests
         public void MainActivityStartsTheGameOnJourneyStartScene()
         {
             Assert.IsType<MainActivity>(Game.Activity);
+
+            // A first start goes on to play by itself, and other tests navigate: back to the root of the navigation.
+            _fixture.Invoke(() =>
+            {
+                while (_fixture.Game.Navigation.CanNavigateBack)
+                {
+                    _fixture.Game.Navigation.NavigateBack();
+                }
+            });
             Assert.True(_fixture.StepUntil(() => _fixture.Game.Navigation.CurrentScene == SceneManager.JourneyStartScene));
         }
 

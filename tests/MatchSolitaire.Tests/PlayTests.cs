@@ -56,7 +56,12 @@ namespace MatchSolitaire.Tests
                 }
             });
 
-            Assert.True(_fixture.StepUntil(() => navigation.CurrentScene == SceneManager.PlayScene && View.Enabled));
+            // A hint shown the first time at this level waits for the player to dismiss it.
+            Assert.True(_fixture.StepUntil(() =>
+            {
+                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
+                return navigation.CurrentScene == SceneManager.PlayScene && View.Enabled;
+            }));
             Assert.NotNull(Field<JourneyLevel>(View, "_journeyLevel"));
             Assert.False(Game.IsComplete);
         }
@@ -66,11 +71,11 @@ namespace MatchSolitaire.Tests
         {
             StartDeal();
 
-            // The aces on top of columns 0, 2 and 3, then the twos, then the threes.
+            // The aces on top of columns 0, 2 and 3, then the twos, then the threes (column 2 holds one of each).
             for (var match = 0; match < 3; match++)
             {
                 var remaining = Game.MatchesRemainingCount;
-                var value = Column(3).TopCard.Value;
+                var value = Column(2).TopCard.Value;
                 foreach (var stack in Game.Board.PlayingStacks)
                 {
                     if (stack.TopCard != null && stack.TopCard.Value == value)

@@ -40,6 +40,7 @@ namespace MatchSolitaire.Tests
         public void LevelsPageTileStartsThatTiersGame()
         {
             var home = GoHome();
+            HintFlags.IsLevelsPageIntroComplete.Value = true; // the page's first-visit tips were seen
             _game.Invoke(() => Field<FlipView>(home, "_flipView").ScrollToPage(JourneyStartScene.LevelsFlipViewIndex, System.TimeSpan.Zero));
             _game.Step(30);
             var levels = Field<LevelsFlipViewItem>(home, "_levelsFlipViewItem");
@@ -112,9 +113,9 @@ namespace MatchSolitaire.Tests
             }
         }
 
-        private T Field<T>(object owner, string name)
+        private static T Field<T>(object owner, string name)
         {
-            return _game.Invoke(() => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner));
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
     }
 }

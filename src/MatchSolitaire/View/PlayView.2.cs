@@ -24,14 +24,14 @@ namespace MatchSolitaire.View
             if (levelTheme == null)
                 throw new ArgumentNullException(nameof(levelTheme));
 
-            _isStarting = true;
-            _game = game;
-
-            // Clear game over items
+            // Clear game over items (before the new game is set: a start still awaiting them ends on its own game)
             _gameOverView.StopAnimation();
             _cardFallView.StopAnimation();
 
             ResetTutorialState();
+
+            _isStarting = true;
+            _game = game;
 
             _undoButton.Visible = false;
             _undoAltButton.Visible = false;

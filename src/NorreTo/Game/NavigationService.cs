@@ -77,7 +77,7 @@ namespace NorreTo.Game
             transition.Initialize(sceneIn, sceneOut, mode, _game.WindowBounds);
             SceneTransitionService.Instance.Start(transition, () =>
             {
-                if (mode == SceneTransitionMode.Back)
+                if (mode == SceneTransitionMode.Back && !_backStack.Contains(sceneOut))
                     _game.Scenes.Remove(sceneOut);
                 sceneOut?.OnNavigatedFromInternal(e);
                 sceneIn.OnNavigatedToInternal(e);
