@@ -10,7 +10,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        Ok = -1,
     }
 
     public class Activity : Context

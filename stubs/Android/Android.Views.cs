@@ -20,7 +20,6 @@ namespace Android.Views
 
     public enum StatusBarVisibility
     {
-        Visible = 0,
     }
 
     public class View

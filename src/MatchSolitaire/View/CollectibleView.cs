@@ -536,10 +536,6 @@ namespace MatchSolitaire.View
         }
 
         /// <summary>
-        /// Returns the total duration of the animation required to unlock a collectible.
-        /// </summary>
-        /// <returns>The total animation duration.</returns>
-        /// <summary>
         /// Refreshes the view after the player's statistics changed; the unlocked state is read from the theme.
         /// </summary>
         public void UpdatePlayerStatistics(PlayerStatistics playerStatistics)
@@ -547,6 +543,10 @@ namespace MatchSolitaire.View
             Invalidate();
         }
 
+        /// <summary>
+        /// Returns the total duration of the animation required to unlock a collectible.
+        /// </summary>
+        /// <returns>The total animation duration.</returns>
         public TimeSpan GetTotalAnimationDuration()
         {
             TimeSpan totalDuration = TimeSpan.Zero;

@@ -1,4 +1,3 @@
-using Microsoft.Xna.Framework;
 using NorreTo.Game;
 
 namespace MatchSolitaire.View

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using NorreTo.Serialization;
 using NorreTo.Serialization.PortableBinary;
 
 namespace MatchSolitaire.ViewModel

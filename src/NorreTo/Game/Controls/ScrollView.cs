@@ -15,6 +15,7 @@ namespace NorreTo.Game.Controls
 
         public ScrollView()
         {
+            HitTestVisible = true;
             Clip = true;
             Content = new ScrollViewContent();
             _controller = new ScrollViewController(this) { HitTestVisible = false };
