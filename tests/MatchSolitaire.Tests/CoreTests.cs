@@ -162,5 +162,24 @@ namespace MatchSolitaire.Tests
             Assert.True(VerhoeffCheckDigitEncoding.TryDecodeValueWithCheckDigit("2363", out value));
             Assert.Equal(236ul, value);
         }
+
+        [Fact]
+        public void JourneyLevelFromContentPlaysItsStoredSolutionToAWin()
+        {
+            JourneyLevelInfo level;
+            using (var stream = Microsoft.Xna.Framework.TitleContainer.OpenStream("Content/Data/journey_1.pbon"))
+            {
+                Assert.True(new JourneyReaderWriter().TryReadAt(stream, 41, out level));
+            }
+
+            var game = CardGame.Create(level.GameParameters);
+            game.Generate(level.Seed, null);
+            foreach (var move in SolutionEncoding.Default.FromBytes(game, level.Solution))
+            {
+                Assert.True(game.Move(move));
+            }
+
+            Assert.True(game.IsComplete);
+        }
     }
 }
