@@ -119,12 +119,103 @@ namespace MatchSolitaire.Tests
             Assert.Equal(0, Game.MoveCount);
         }
 
+        [Fact]
+        public void LongPressLocksARunThatTapsMoveCardByCardAndRedoReplays()
+        {
+            StartDeal();
+
+            // Right-click is the instant long-press: column 2 (A on 2 on 3) stays locked while its cards go one per tap.
+            Pointer(TouchLocationState.Pressed, Center(Column(2).TopCard.View), PointerButton.Right);
+            Pointer(TouchLocationState.Released, Center(Column(2).TopCard.View), PointerButton.Right);
+            var ace = Column(2).TopCard;
+            Tap(Center(Column(1).TopCard.View));
+            var two = Column(2).TopCard;
+            Tap(Center(Column(3).TopCard.View));
+            Assert.Same(ace, Column(1).TopCard);
+            Assert.Same(two, Column(3).TopCard);
+
+            // Undo twice, then the redo half of the undo button.
+            var undoButton = Field<PowerUpButton>(View, "_powerUp1Button");
+            Tap(undoButton.Position);
+            Tap(undoButton.Position);
+            Tap(undoButton.Position + new Vector2(undoButton.Size.Width / 2f + 20, 0));
+            Assert.Same(ace, Column(1).TopCard);
+            Assert.Equal(1, Game.MoveCount);
+        }
+
+        [Fact]
+        public void PowerUpsPushWildAndCollect()
+        {
+            _fixture.Invoke(() =>
+            {
+                foreach (var powerUp in new[] { PowerUp.Sink, PowerUp.Wild, PowerUp.Collect })
+                {
+                    Journey.Main.CollectReward(Reward.CreatePowerUpReward(powerUp, 1));
+                }
+            });
+            StartDeal();
+            var ace = Column(2).TopCard;
+            Tap(Field<PowerUpButton>(View, "_powerUp2Button").Position);
+            Tap(Center(ace.View));
+            Assert.Same(ace, Column(2).GetAt(0));
+
+            var card = Column(0).TopCard;
+            Tap(Field<PowerUpButton>(View, "_powerUp3Button").Position);
+            Tap(Center(card.View));
+            Assert.True(card.IsWild);
+
+            Tap(Field<PowerUpButton>(View, "_powerUp4Button").Position);
+            Tap(Center(Column(1).TopCard.View));
+            Assert.Equal(2, Game.MatchesRemainingCount);
+        }
+
+        [Fact]
+        public void StockDealsAndMenuRestartNewAndSolveWork()
+        {
+            // The menu offers RESTART once the journey is past its tutorial levels.
+            _fixture.Invoke(() =>
+            {
+                Settings.Instance.SyncedLevelIndex = System.Math.Max(12, Settings.Instance.SyncedLevelIndex);
+                Journey.Main.SyncLevelIndex();
+                Journey.Main.SetCurrentLevelIndex(Journey.Main.FurthestLevelIndex);
+            });
+            StartDeal(GameType.HalfDeal);
+            Tap(Field<CardStackView>(View, "_stockStackView").Bounds.Center.ToVector2());
+            Assert.Equal(0, Game.Board.StockStack.Count);
+
+            // The goal and the seed label answer a tap.
+            Tap(Field<GoalView>(View, "_goalView").Position + new Vector2(0, 40));
+            Assert.True(Field<bool>(View, "_isShowingHint"));
+            var seedView = Field<TextButton>(View, "_seedView");
+            Tap(seedView.Position);
+            Assert.StartsWith("3x1x3h #", seedView.Text);
+
+            var menu = Field<GameMenu>(View, "_gameMenu");
+            MenuTap(menu, "_restartButton");
+            Assert.Equal(1, Game.Board.StockStack.Count);
+            Assert.Equal(0, Game.MoveCount);
+
+            // NEW asks first; YES starts the next game of the track.
+            var game = Game;
+            MenuTap(menu, "_skipButton");
+            var confirm = _fixture.Invoke(() => SceneManager.PlayScene.ModalControl as InstructionsView);
+            TapIn(confirm, Field<TextButton>(confirm, "_okButton").Position);
+            Assert.True(_fixture.StepUntil(() => Game != game && View.Enabled && !Field<bool>(View, "_isStarting")));
+
+            _fixture.Invoke(() => Settings.Instance.IsDeveloperModeEnabled = true);
+            MenuTap(menu, "_solveButton");
+            var solved = _fixture.StepUntil(() => Game.IsComplete, 1200);
+            _fixture.Invoke(() => Settings.Instance.IsDeveloperModeEnabled = false);
+            Assert.True(solved);
+            Assert.True(_fixture.StepUntil(() => Field<GameOverView>(View, "_gameOverView").Visible, 1200));
+        }
+
         /// <summary>
         /// Starts a one-suit Match 3 deal on the Levels track: columns [3 A] [3 2] [3 2 A] [2 A], top cards last.
         /// </summary>
-        private void StartDeal()
+        private void StartDeal(GameType gameType = GameType.Open)
         {
-            var game = CardGame.Create(CardGameParameters.Create(3, 1, 3, GameType.Open));
+            var game = CardGame.Create(CardGameParameters.Create(3, 1, 3, gameType));
             var columns = new[]
             {
                 new[] { CardValue.Three, CardValue.Ace },
@@ -143,19 +234,43 @@ namespace MatchSolitaire.Tests
             }
 
             game.Deal(deck, null);
+            Show(() => View.StartLevel(LevelGenerator.Level1, game));
+        }
 
+        private void Show(System.Action start)
+        {
+            // The play scene is shown first: its arrival disables the view until a game has started. A won game's
+            // results are closed as CONTINUE does.
             _fixture.Invoke(() =>
             {
+                Field<GameOverView>(View, "_gameOverView").Visible = false;
                 var navigation = _fixture.Game.Navigation;
                 if (navigation.CurrentScene != SceneManager.PlayScene)
                 {
                     navigation.NavigateTo(SceneManager.PlayScene);
                 }
-
-                View.StartLevel(LevelGenerator.Level1, game);
             });
-            Assert.True(_fixture.StepUntil(() => View.Enabled && !Field<bool>(View, "_isStarting")));
+            _fixture.Step(60);
+            _fixture.Invoke(start);
+            Assert.True(_fixture.StepUntil(() =>
+            {
+                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
+                return View.Enabled && !Field<bool>(View, "_isStarting");
+            }));
             _fixture.Step(30);
+            _fixture.Invoke(() =>
+            {
+                // The start's tips are dismissed, as the player's first tap would.
+                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
+                typeof(PlayView).GetMethod("ClearHints", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(View, new[] { System.Type.Missing });
+            });
+            _fixture.Step(10);
+        }
+
+        private void MenuTap(GameMenu menu, string button)
+        {
+            Tap(Field<RoundButton>(View, "_menuButton").Position);
+            TapIn(menu, Field<TextButton>(menu, button).Position);
         }
 
         private static Vector2 Center(CardView cardView)
@@ -163,21 +278,26 @@ namespace MatchSolitaire.Tests
             return cardView.Position + new Vector2(cardView.Size.Width / 2f, cardView.Size.Height / 2f);
         }
 
-        private void Pointer(TouchLocationState state, Vector2 position)
+        private void Pointer(TouchLocationState state, Vector2 position, PointerButton button = PointerButton.Left, Control parent = null)
         {
             _fixture.Invoke(() =>
             {
                 var touchCount = state == TouchLocationState.Released ? 0 : 1;
-                var screenPosition = View.ToViewportPosition(position);
-                SceneManager.PlayScene.DispatchPointerEvent(new PointerEventArgs(state, 1, screenPosition, true, 0, touchCount, 0, 0, PointerButton.Left));
+                var screenPosition = (parent ?? View).ToViewportPosition(position);
+                SceneManager.PlayScene.DispatchPointerEvent(new PointerEventArgs(state, 1, screenPosition, true, 0, touchCount, 0, 0, button));
             });
             _fixture.Step();
         }
 
         private void Tap(Vector2 position)
         {
-            Pointer(TouchLocationState.Pressed, position);
-            Pointer(TouchLocationState.Released, position);
+            TapIn(View, position);
+        }
+
+        private void TapIn(Control parent, Vector2 position)
+        {
+            Pointer(TouchLocationState.Pressed, position, PointerButton.Left, parent);
+            Pointer(TouchLocationState.Released, position, PointerButton.Left, parent);
             _fixture.Step(20);
         }
 
