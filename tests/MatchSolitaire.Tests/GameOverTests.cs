@@ -147,6 +147,17 @@ namespace MatchSolitaire.Tests
             Assert.False(Journey.Main.HasQueuedRewards);
         }
 
+        [Fact]
+        public void HelpButtonFromLevelSixShowsTheAvailableMoves()
+        {
+            StartJourney(Journey.FirstHelpLevelIndex);
+            var help = Field<PowerUpButton>(View, "_helpButton");
+            Assert.True(help.Visible);
+            _game.Invoke(() => HintFlags.HasShownHelpButtonHint.Value = true);
+            Tap(help);
+            Assert.True(_game.Invoke(() => Field<Animation>(View, "_availableMovesAnimation")?.IsRunning ?? false));
+        }
+
         private void StartJourney(int level)
         {
             GoHome();

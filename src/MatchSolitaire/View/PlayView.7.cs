@@ -236,6 +236,7 @@ namespace MatchSolitaire.View
             int journeyLevelIndex = _journeyLevel?.LevelIndex ?? -1;
 
             _hintButton.Visible = journeyLevelIndex >= 4;
+            _helpButton.Visible = journeyLevelIndex >= Journey.FirstHelpLevelIndex;
             _hintGenerator.HintMode = HintMode.Play;
             _hintHighlightingEnabled = false;
             UpdateHintButton();
