@@ -96,6 +96,7 @@ namespace MatchSolitaire.Tests
             _game.Invoke(() => Field<NumberKeypad>(send, "_numberKeypad").SetValue(30));
             string sent = Opened(() => Tap(Field<Control>(send, "_sendButton")));
             Await<CommunityScene>();
+            Assert.Equal(coins - 30, _game.Invoke(() => Journey.Main.CoinCount));
             string code = Regex.Match(sent, @"redeem\?code=(\d+)").Groups[1].Value;
 
             Tap(Button(community, "GIFT"));
