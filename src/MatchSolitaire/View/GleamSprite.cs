@@ -35,6 +35,14 @@ namespace MatchSolitaire.View
             get { return Vector2.Distance(StringTop, Position); }
         }
 
+        /// <summary>
+        /// Moves the star from one point to another, with the easing and the action to run when it arrives.
+        /// </summary>
+        public void TranslateFrom(Vector2 translateFrom, Vector2 translateTo, TimeSpan delay, TimeSpan duration, IEasingFunction easing, Action action = null)
+        {
+            base.TranslateFrom(translateFrom, translateTo, delay, duration, null, action, easing);
+        }
+
         private ThemeManager Theme
         {
             get { return ThemeManager.Instance; }

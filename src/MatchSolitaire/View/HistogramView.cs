@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
+using MatchSolitaire.Localization;
 using MatchSolitaire.ViewModel;
 
 namespace MatchSolitaire.View

@@ -824,7 +824,7 @@ namespace MatchSolitaire.View
                     Vector2 stringBottom = new Vector2(b.Left + sampleX, _random.Next(b.Top + 20, b.Bottom));
                     Vector2 stringTop = new Vector2(stringBottom.X, b.Top);
                     gleam.StringTop = stringTop;
-                    gleam.TranslateFrom(stringTop, stringBottom, TimeSpan.Zero, TimeSpan.FromMilliseconds(_random.Next(750, 1250)), ease: new BackEase(EasingMode.EaseInOut));
+                    gleam.TranslateFrom(stringTop, stringBottom, TimeSpan.Zero, TimeSpan.FromMilliseconds(_random.Next(750, 1250)), easing: new BackEase(EasingMode.EaseInOut));
                     gleam.Swing(Angle.FromDegrees(_random.Next(10, 20)), TimeSpan.FromMilliseconds(_random.Next(0, 750)));
                     float distanceFromCenter = stringBottom.Y - stringTop.Y;
                     gleam.Scale = new Vector2((float)(0.5 + 2f * (distanceFromCenter / WindowBounds.Height) * _random.NextDouble()));
@@ -847,7 +847,7 @@ namespace MatchSolitaire.View
         {
             foreach (GleamSprite gleam in _gleamSpriteBatch)
             {
-                gleam.TranslateFrom(gleam.Position, gleam.StringTop, TimeSpan.Zero, TimeSpan.FromMilliseconds(350), ease: new BackEase(EasingMode.EaseIn), endAction: () =>
+                gleam.TranslateFrom(gleam.Position, gleam.StringTop, TimeSpan.Zero, TimeSpan.FromMilliseconds(350), easing: new BackEase(EasingMode.EaseIn), action: () =>
                 {
                     gleam.StopAnimation();
                     gleam.Reset();

@@ -24,12 +24,13 @@ namespace MatchSolitaire.View
             if (levelTheme == null)
                 throw new ArgumentNullException(nameof(levelTheme));
 
-            // Clear game over items (before the new game is set: a start still awaiting them ends on its own game)
+            // Clear game over items
             _gameOverView.StopAnimation();
             _cardFallView.StopAnimation();
 
             ResetTutorialState();
 
+            // Set only after the clearing: a game over still awaiting the card fall resumes in it and ends on its own game
             _isStarting = true;
             _game = game;
 

@@ -63,7 +63,8 @@ namespace MatchSolitaire.View
 
             _buttonsLayout = new StackLayout(this)
             {
-                Origin = Origin.Center
+                Origin = Origin.Center,
+                HitTestVisible = true
             };
             AddChild(_buttonsLayout);
 

@@ -39,7 +39,7 @@ namespace MatchSolitaire.ViewModel
             int seed;
             do
             {
-                seed = unchecked(random.Next() * salt) & seedMask;
+                seed = random.Next() & seedMask;
             }
             // Cannot be 0 and must not produce an unsolvable seed for the given card game parameters.
             while ((seed == 0) || IsInvalid(cardGameParameters, seed));

@@ -1,4 +1,7 @@
 using MatchSolitaire.Model;
+using NorreTo.Game;
+using MatchSolitaire.View;
+using MatchSolitaire.Localization;
 
 namespace MatchSolitaire.ViewModel
 {

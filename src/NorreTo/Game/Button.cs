@@ -28,6 +28,15 @@ namespace NorreTo.Game
         public TextureAsset Image { get; set; }
 
         /// <summary>
+        /// Gets or sets the image to display (the same as <see cref="Image"/>).
+        /// </summary>
+        public TextureAsset ImageSource
+        {
+            get => Image;
+            set => Image = value;
+        }
+
+        /// <summary>
         /// Gets or sets the sound played when the button is pressed.
         /// </summary>
         public SoundEffectAsset ButtonDownSoundEffect { get; set; }

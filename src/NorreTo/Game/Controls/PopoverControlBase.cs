@@ -131,7 +131,7 @@ namespace NorreTo.Game.Controls
             _closeButton = new Button
             {
                 Origin = Origin.Center,
-                Image = CloseButtonImage,
+                ImageSource = CloseButtonImage,
                 ButtonDownSoundEffect = ButtonClickedSound,
                 AutoDisable = false
             };
@@ -142,7 +142,7 @@ namespace NorreTo.Game.Controls
             _backButton = new Button
             {
                 Origin = Origin.Center,
-                Image = BackButtonImage,
+                ImageSource = BackButtonImage,
                 ButtonDownSoundEffect = ButtonClickedSound,
                 AutoDisable = false,
                 Visible = false,
