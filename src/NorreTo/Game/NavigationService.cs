@@ -79,9 +79,9 @@ namespace NorreTo.Game
             {
                 if (mode == SceneTransitionMode.Back && !_backStack.Contains(sceneOut))
                     _game.Scenes.Remove(sceneOut);
-                sceneOut?.OnNavigatedFromInternal(e);
-                sceneIn.OnNavigatedToInternal(e);
             });
+            sceneOut?.OnNavigatedFromInternal(e);
+            sceneIn.OnNavigatedToInternal(e);
         }
 
         /// <summary>
