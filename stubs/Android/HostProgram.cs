@@ -1,6 +1,8 @@
 // The host: plays Android's part for MainActivity on MonoGame DesktopGL. It starts the activity as the launcher (or a
-// link) does, and passes on what Android would: focus and pause follow the game window's Activated/Deactivated.
+// link) does, and passes on what Android would: focus and pause follow the game window's Activated/Deactivated, and
+// the window's close deactivates the game first.
 using System;
+using System.Reflection;
 using Android.Content;
 using Android.Runtime;
 using MatchSolitaire.Android;
@@ -28,7 +30,6 @@ namespace Android.App
             var activity = new MainActivity();
             activity.Intent = new Intent(link != null ? Intent.ActionView : Intent.ActionMain, link != null ? Net.Uri.Parse(link) : null);
 
-            var resumed = false;
             activity.ContentViewSet = () =>
             {
                 var game = GameMain.GameInstance;
@@ -36,23 +37,22 @@ namespace Android.App
                 {
                     activity.PerformResume();
                     activity.OnWindowFocusChanged(true);
-                    resumed = true;
                 };
                 game.Deactivated += (sender, e) =>
                 {
                     activity.OnWindowFocusChanged(false);
                     activity.PerformPause();
-                    resumed = false;
+                };
+                game.Exiting += (sender, e) =>
+                {
+                    // Leaving the app pauses it first, as when it loses focus: MonoGame deactivates the game.
+                    var platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+                    platform.GetType().GetProperty("IsActive").SetValue(platform, false);
                 };
                 started?.Invoke(activity);
             };
 
             activity.PerformCreate(null);
-            if (resumed)
-            {
-                activity.PerformPause();
-            }
-
             return activity;
         }
     }
