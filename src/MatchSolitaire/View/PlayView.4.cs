@@ -500,17 +500,20 @@ namespace MatchSolitaire.View
             {
                 if (undoneMove.MoveType == CardMoveType.ReorderStack)
                 {
-                    Journey.Main.UndoUseItem(PowerUp.Sink);
+                    if (!IsPowerUpFree(PowerUp.Sink))
+                        Journey.Main.UndoUseItem(PowerUp.Sink);
                     UpdatePowerUpButtonCount(PowerUp.Sink);
                 }
                 else if (undoneMove.MoveType == CardMoveType.MakeWild)
                 {
-                    Journey.Main.UndoUseItem(PowerUp.Wild);
+                    if (!IsPowerUpFree(PowerUp.Wild))
+                        Journey.Main.UndoUseItem(PowerUp.Wild);
                     UpdatePowerUpButtonCount(PowerUp.Wild);
                 }
                 else if (undoneMove.MoveType == CardMoveType.CollectCards)
                 {
-                    Journey.Main.UndoUseItem(PowerUp.Collect);
+                    if (!IsPowerUpFree(PowerUp.Collect))
+                        Journey.Main.UndoUseItem(PowerUp.Collect);
                     UpdatePowerUpButtonCount(PowerUp.Collect);
                 }
             }
