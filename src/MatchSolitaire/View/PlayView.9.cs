@@ -237,6 +237,7 @@ namespace MatchSolitaire.View
                 case CollectibleId.Coin:
                     SoundService.Instance.Play(Theme.CollectCoinSound);
                     Journey.Main.CollectReward(Reward.CreateCoinReward(1));
+                    EventManager.Instance.QueueTeamPoints(1);
                     return;
                 case CollectibleId.Sink:
                     powerUp = PowerUp.Sink;
