@@ -1,7 +1,8 @@
 // Stand-in for the game's own server, which is not part of this code base. It answers the seven operations that
 // GameClient calls (rst, sync, stats, event, invite, promo, link) on 127.0.0.1 only, with the game's own Protocol,
 // Messaging and Serialization code, and keeps its accounts in a JSON file so that a restart keeps them.
-// Usage: GameServer PORT [STATE-FILE]   (PORT 0 picks a free port; the first line printed names the address)
+// Usage: GameServer PORT [STATE-FILE] [TODAY]   (PORT 0 picks a free port; the first line printed names the address;
+// TODAY, e.g. 2026-12-12, is the UTC date the team event takes as today)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,9 +14,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
-using Match.Client;
 using MatchSolitaire.Protocol;
-using MatchSolitaire.ViewModel;
 using NorreTo.Messaging;
 using NorreTo.Serialization.PortableBinary;
 
@@ -32,14 +31,23 @@ namespace MatchSolitaire.GameServer
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { IncludeFields = true };
         private static readonly object SyncObject = new object();
 
+        // The error codes the game reads: a claim's InvitationRewardErrorCode or PromoRewardErrorCode (the game tells only
+        // None from the others) and a link's ErrorCode.LinkingLimitExceeded.
+        private const int InvalidCode = 1;
+        private const int AlreadyClaimed = 2;
+        private const int OwnCode = 3;
+        private const int LinkingLimitExceeded = 2;
+
         private static byte[] _privateKey;
         private static string _statePath;
         private static State _state;
+        private static TimeSpan _clockOffset;
 
         private static void Main(string[] args)
         {
             _statePath = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "state.json");
             _state = File.Exists(_statePath) ? JsonSerializer.Deserialize<State>(File.ReadAllText(_statePath), JsonOptions) : new State();
+            _clockOffset = args.Length > 2 ? DateTime.ParseExact(args[2], "yyyy-MM-dd", CultureInfo.InvariantCulture) - DateTime.UtcNow.Date : TimeSpan.Zero;
 
             // The private half of the key whose public half is GameClient.EncryptedSessionPublicKey
             using (RSA rsa = RSA.Create())
@@ -270,7 +278,7 @@ namespace MatchSolitaire.GameServer
                 progress.CollectCount = request.CollectCount;
             }
 
-            TeamEvent current = new TeamEvent(_state, DateTime.UtcNow);
+            TeamEvent current = new TeamEvent(_state, DateTime.UtcNow + _clockOffset);
             bool joined = (account.TeamEventId == current.Id);
             if (request.RequestFlags.HasFlag(SyncProgressRequestFlags.UpdateEventStatistics) && current.IsOpen && joined && request.EventTeamId == account.TeamId)
             {
@@ -316,7 +324,7 @@ namespace MatchSolitaire.GameServer
             {
                 response.ResponseFlags |= SyncProgressResponseFlags.IncludesEventStatistics;
                 response.EventId = current.Id;
-                response.EventStatus = current.IsOpen ? EventStatus.ActiveOpen : EventStatus.Complete;
+                response.EventStatus = current.IsOpen ? EventStatus.ActiveOpen : joined ? EventStatus.Complete : EventStatus.Inactive;
                 response.EventEndTime = current.Start.AddDays(2);
                 response.EventNextStartTime = current.Start.AddDays(7);
                 response.EventValue = current.Jackpot;
@@ -364,7 +372,7 @@ namespace MatchSolitaire.GameServer
         /// </summary>
         private static MessageBody Event(Account account, EventRequestMessage request)
         {
-            TeamEvent current = new TeamEvent(_state, DateTime.UtcNow);
+            TeamEvent current = new TeamEvent(_state, DateTime.UtcNow + _clockOffset);
             bool joined = (account.TeamEventId == current.Id);
             EventResponseMessage response = new EventResponseMessage();
 
@@ -414,15 +422,15 @@ namespace MatchSolitaire.GameServer
                 Account inviter = _state.Accounts.Values.FirstOrDefault(a => a.InvitationCode != 0 && a.InvitationCode == request.InvitationCode);
                 if (inviter == null)
                 {
-                    response.ErrorCode = InvitationRewardErrorCode.InvalidCode;
+                    response.ErrorCode = InvalidCode;
                 }
                 else if (inviter == account)
                 {
-                    response.ErrorCode = InvitationRewardErrorCode.OwnCode;
+                    response.ErrorCode = OwnCode;
                 }
                 else if (account.HasClaimedInvitation)
                 {
-                    response.ErrorCode = InvitationRewardErrorCode.AlreadyClaimed;
+                    response.ErrorCode = AlreadyClaimed;
                 }
                 else
                 {
@@ -454,7 +462,7 @@ namespace MatchSolitaire.GameServer
             {
                 if (gift == null || gift.Sender != account.Id || gift.Nonce != request.Nonce || gift.Created != null || request.Coins <= 0)
                 {
-                    response.ErrorCode = PromoRewardErrorCode.InvalidCode;
+                    response.ErrorCode = InvalidCode;
                 }
                 else
                 {
@@ -466,15 +474,15 @@ namespace MatchSolitaire.GameServer
             {
                 if (gift == null || gift.Created == null)
                 {
-                    response.ErrorCode = PromoRewardErrorCode.InvalidCode;
+                    response.ErrorCode = InvalidCode;
                 }
                 else if (gift.Claimed != null)
                 {
-                    response.ErrorCode = PromoRewardErrorCode.AlreadyClaimed;
+                    response.ErrorCode = AlreadyClaimed;
                 }
                 else if (gift.Sender == account.Id)
                 {
-                    response.ErrorCode = PromoRewardErrorCode.OwnCode;
+                    response.ErrorCode = OwnCode;
                 }
                 else
                 {
@@ -527,7 +535,7 @@ namespace MatchSolitaire.GameServer
                 }
                 else if (linkCode.Account == credential.Account)
                 {
-                    response.ErrorCode = ErrorCode.LinkingLimitExceeded;
+                    response.ErrorCode = LinkingLimitExceeded;
                 }
                 else
                 {
@@ -634,7 +642,7 @@ namespace MatchSolitaire.GameServer
 
                 List<Account> players = state.Accounts.Values.Where(a => a.TeamEventId == Id).ToList();
                 Jackpot = players.Sum(a => a.TicketCount) * EventTicketPrice;
-                WinningTeamId = (Scores.Max() > 0) ? Array.IndexOf(Scores, Scores.Max()) + 1 : 0;
+                WinningTeamId = Array.IndexOf(Scores, Scores.Max()) + 1;
                 int winningTickets = players.Where(a => a.TeamId == WinningTeamId).Sum(a => a.TicketCount);
                 WinningTicketValue = (!IsOpen && winningTickets > 0) ? Jackpot / winningTickets : 0;
             }

@@ -136,13 +136,13 @@ namespace MatchSolitaire.ViewModel
         }
 
         /// <summary>
-        /// Closes the event locally when its time is up.
+        /// Closes the event locally when its time is up; as the server does, it ends complete only for a player on a team.
         /// </summary>
         public void Update()
         {
             if (IsActive && DateTime.UtcNow >= _endTime)
             {
-                _status = EventStatus.Complete;
+                _status = HasSelectedTeam ? EventStatus.Complete : EventStatus.Inactive;
             }
         }
 
