@@ -7,9 +7,11 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Net;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
+using Android.Widget;
 using Java.Lang;
 
 using Uri = System.Uri;

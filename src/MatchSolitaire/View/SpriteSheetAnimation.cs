@@ -28,7 +28,7 @@ namespace MatchSolitaire.View
 			_frameTimeSpan = TimeSpan.FromSeconds(1.0 / framesPerSecond);
 		}
 
-		public SpriteSheetAnimation(string textureResourceId, double framesPerSecond, int loopStartFrame = 0)
+		public SpriteSheetAnimation(string textureResourceId, double framesPerSecond = 30, int loopStartFrame = 0)
 			: this(new[] { textureResourceId }, framesPerSecond, loopStartFrame)
 		{
 			if (textureResourceId == null)
@@ -37,7 +37,7 @@ namespace MatchSolitaire.View
 			}
 		}
 
-		public SpriteSheetAnimation(string[] textureResourceIds, double framesPerSecond, int loopStartFrame = 0)
+		public SpriteSheetAnimation(string[] textureResourceIds, double framesPerSecond = 30, int loopStartFrame = 0)
 		{
 			if (textureResourceIds == null)
 			{

@@ -563,7 +563,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/bear_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/bear_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/bear_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bear", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bear");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_bear.png";
             collectibleTheme.Quotes = new string[] {
                 "Hugo is the world's best magician. The world's best magician who is also a bear.",
@@ -581,7 +581,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/pig_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pig_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/pig_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pig", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pig");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pig.png";
             collectibleTheme.Quotes = new string[] {
                 "Twyla is a renowned prima ballerina. She has starred as Odette, Giselle and Juliet on the world's most famous stages.",
@@ -603,7 +603,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_platypus_0",
                 "Animations/animation_platypus_1",
-            }, 30);
+            });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_platypus.png";
             collectibleTheme.Quotes = new string[] {
                 "Pip is a party animal! Wait! Is a platypus even a real animal?",
@@ -622,7 +622,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/elephant_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/elephant_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/elephant_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_elephant", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_elephant");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_elephant.png";
             collectibleTheme.Quotes = new string[] {
                 "Blossom is the world's best soccer player. She is also the best futbol player.",
@@ -639,7 +639,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/sloth_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/sloth_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/sloth_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_sloth", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_sloth");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_sloth.png";
             collectibleTheme.Quotes = new string[] {
                 "Ringo believes in three things: peace, love and gravity.",
@@ -678,7 +678,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_hippo_0",
                 "Animations/animation_hippo_1",
-            }, 30);
+            });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_hippo.png";
             collectibleTheme.Quotes = new string[] {
                 "Often imitated! Never duplicated! The one! The only! Fiona!",
@@ -696,7 +696,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/dog_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/dog_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/dog_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dog", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dog");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_dog.png";
             collectibleTheme.Quotes = new string[] {
                 "Ollie has a famous trick named after him. It's called \"Skateboard Dog\".",
@@ -714,7 +714,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/giraffe_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/giraffe_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/giraffe_win");
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_giraffe", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_giraffe");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_giraffe.png";
             collectibleTheme.Quotes = new string[] {
                 "Duncan's grace, athleticism, and leadership make him a champion on the court.",
@@ -733,7 +733,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/chicken_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/chicken_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_chicken.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chicken", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chicken");
             collectibleTheme.Quotes = new string[] {
                 "Gladys' musical inspirations are Dolly Parton, Gloria Gaynor and Chanticleer from the film \"Rock-A-Doodle\".",
                 "Gladys is always up for karaoke. But you probably guessed that.",
@@ -750,7 +750,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/penguin_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/penguin_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_penguin.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_penguin", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_penguin");
             collectibleTheme.Quotes = new string[] {
                 "Some say penguins can't fly. Tell that to Dave!",
                 "Dave has never met an obstacle he can't jump.",
@@ -768,7 +768,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pigeon_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/pigeon_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pigeon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pigeon", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pigeon");
             collectibleTheme.Quotes = new string[] {
                 "Sally was the first pigeon to fly in space.",
                 "Houston, we have a national hero!",
@@ -789,7 +789,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_owl_0",
                 "Animations/animation_owl_1",
-            }, 30);
+            });
             collectibleTheme.Quotes = new string[] {
                 "Hoot discovered our 10th planet but kept it to himself.",
                 "Hoot is still searching for signs of intelligent life on this planet.",
@@ -808,7 +808,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/crane_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/crane_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_crane.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_crane", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_crane");
             collectibleTheme.Quotes = new string[] {
                 "The term \"birdie\" is named after Sandy.",
                 "If Sandy calls you subpar, it's a good thing.",
@@ -845,7 +845,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/rhino_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/rhino_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_rhino.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rhino", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rhino");
             collectibleTheme.Quotes = new string[] {
                 "You can find Duke performing at Cozy's Bar in Eagleton.",
                 "Duke never plays anything the same way twice.",
@@ -863,7 +863,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/goat_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/goat_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_goat.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_goat", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_goat");
             collectibleTheme.Quotes = new string[] {
                 "Vernon's climbing nickname is El Capitan.",
                 "Vernon climbed K2 so fast he calls it K1.5.",
@@ -881,7 +881,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/rabbit_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/rabbit_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_rabbit.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rabbit", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_rabbit");
             collectibleTheme.Quotes = new string[] {
                 "Jack's fans are totally rabid.",
                 "Jack smashes at least 3 guitars per concert.",
@@ -899,7 +899,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/beaver_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/beaver_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_beaver.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_beaver", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_beaver");
             collectibleTheme.Quotes = new string[] {
                 "Nikola's specialty is hydroelectic power.",
                 "40th & 6th is Nikola's corner in New York City.",
@@ -917,7 +917,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/bison_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/bison_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_bison.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bison", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_bison");
             collectibleTheme.Quotes = new string[] {
                 "Gordon holds the record for the highest pancake flip at 10.24 meters.",
                 "Gordon purchased a maple grove in Vermont where he plans to retire.",
@@ -945,7 +945,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_lion_0",
                 "Animations/animation_lion_1",
-            }, 30);
+            });
             collectibleTheme.Quotes = new string[] {
                 "Mac recorded the fastest ever serve at Wimbledon at 265.2 km/h.",
                 "Mac's legions of fans are known as the mane-iacs.",
@@ -965,7 +965,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/turtle_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/turtle_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_turtle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_turtle", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_turtle");
             collectibleTheme.Quotes = new string[] {
                 "Amelia is such a graceful flyer her nickname is The Turtle Dove.",
                 "Amelia's aircraft is known as the Spirit of the Galápagos.",
@@ -986,7 +986,7 @@ namespace MatchSolitaire.View
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dragon_2"));
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dragon_3"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_dragon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dragon", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dragon");
             collectibleTheme.Quotes = new string[] {
                 "George's favorite subject is a loyal royal subject.",
                 "As the world's largest lizard, George hardly needs a fully armed battalion.",
@@ -1007,7 +1007,7 @@ namespace MatchSolitaire.View
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dolphin_2"));
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/dolphin_3"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_dolphin.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dolphin", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_dolphin");
             collectibleTheme.Quotes = new string[] {
                 "Elvin was the first performer to have a Las Vegas residency in the Bellagio fountain.",
                 "Elvin calls his ocean residence 'Gracewater'.",
@@ -1051,7 +1051,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/snail_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/snail_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_snail.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_snail", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_snail");
             collectibleTheme.Quotes = new string[] {
                 "Tiny pioneered the sport of parashelling.",
                 "Tiny's lucky parachute uses the same pattern as her shell.",
@@ -1078,7 +1078,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_octopus_0",
                 "Animations/animation_octopus_1",
-            }, 30);
+            });
             collectibleTheme.Quotes = new string[] {
                 "Alice can pull 16 espresso shots at once.",
                 "Brazil produces about one-third of the world's coffee and Alice produces about 90% of Quentin's mocha breves.",
@@ -1097,7 +1097,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/chameleon_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/chameleon_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_chameleon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chameleon", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_chameleon");
             collectibleTheme.Quotes = new string[] {
                 "Pablo considers the entire world to be his canvas.",
                 "Pablo's Abstract No. 18 recently sold at auction for $18.7 million.",
@@ -1116,7 +1116,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/hedgehog_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/hedgehog_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_hedgehog.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_hedgehog", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_hedgehog");
             collectibleTheme.Quotes = new string[] {
                 "Penny can spin her hoop 185 times per minute without breaking a spine.",
                 "The Ancient Greeks had a saying: 'The fox knows many tricks, the hedgehog, one good one.' Presumably, hooping.",
@@ -1154,7 +1154,7 @@ namespace MatchSolitaire.View
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/otters_win");
             collectibleTheme.ExtraSounds.Add(Assets.AddSoundEffect("Audio/Characters/otters_1"));
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_otters.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_otters", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_otters");
             collectibleTheme.Quotes = new string[] {
                 "June and Thelma hold hands while sleeping so they don't drift apart.",
                 "June  and Thelma can perform choreograph routines underwater for up to 8 minutes.",
@@ -1176,7 +1176,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_orangutan_0",
                 "Animations/animation_orangutan_1",
-            }, 30);
+            });
             collectibleTheme.Quotes = new string[] {
                 "Marcel graduated from the prestigious balloon craft program at the Sorbonne.",
                 "Marcel once recreated the Arc de Triomphe entirely of balloons.",
@@ -1195,7 +1195,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 865964, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/nessie1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_nessie.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie1", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie1");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Nessie2);
@@ -1209,7 +1209,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 865964, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/nessie2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_nessie.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie2", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie2");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Nessie3);
@@ -1223,7 +1223,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 865964, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/nessie3_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_nessie.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie3", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_nessie3");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Nessie);
@@ -1241,7 +1241,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_nessie_0",
                 "Animations/animation_nessie_1",
-            }, 30);
+            });
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.MythicDragon1);
@@ -1254,7 +1254,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon1_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_mythicdragon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon1", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon1");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.MythicDragon2);
@@ -1267,7 +1267,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon2_loop");
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/mythicdragon2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_mythicdragon.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon2", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_mythicdragon2");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.MythicDragon3);
@@ -1298,7 +1298,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_mythicdragon_0",
                 "Animations/animation_mythicdragon_1",
-            }, 30);
+            });
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus1);
@@ -1312,7 +1312,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 793800, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pegasus1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pegasus.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus1", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus1");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus2);
@@ -1326,7 +1326,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 793800, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pegasus2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pegasus.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus2", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus2");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus3);
@@ -1340,7 +1340,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 793800, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/pegasus3_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_pegasus.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus3", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_pegasus3");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Pegasus);
@@ -1358,7 +1358,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_pegasus_0",
                 "Animations/animation_pegasus_1",
-            }, 30);
+            });
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle1);
@@ -1372,7 +1372,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/lloodle1_loop", new AudioMarker { Sample = 100800, SampleRate = 44100 },
                 new AudioMarker { Sample = 907200, SampleRate = 44100 });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle1", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle1");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle2);
@@ -1386,7 +1386,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/lloodle2_loop", new AudioMarker { Sample = 100800, SampleRate = 44100 },
                 new AudioMarker { Sample = 907200, SampleRate = 44100 });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle2", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle2");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle3);
@@ -1400,7 +1400,7 @@ namespace MatchSolitaire.View
             collectibleTheme.LoopSound = Assets.AddSoundEffect("Audio/Characters/lloodle3_loop", new AudioMarker { Sample = 100800, SampleRate = 44100 },
                 new AudioMarker { Sample = 907200, SampleRate = 44100 });
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle3", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle3");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Lloodle);
@@ -1415,7 +1415,7 @@ namespace MatchSolitaire.View
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/lloodle_unlock");
             collectibleTheme.WinSound = Assets.AddSoundEffect("Audio/Characters/lloodle_win");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_lloodle.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_lloodle");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix1);
@@ -1429,7 +1429,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 756000, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/phoenix1_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_phoenix.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix1", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix1");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix2);
@@ -1443,7 +1443,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 756000, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/phoenix2_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_phoenix.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix2", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix2");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix3);
@@ -1457,7 +1457,7 @@ namespace MatchSolitaire.View
                 new AudioMarker { Sample = 756000, SampleRate = 44100 });
             collectibleTheme.UnlockSound = Assets.AddSoundEffect("Audio/Characters/phoenix3_unlock");
             collectibleTheme.BackgroundResourceId = "Backgrounds/background_phoenix.png";
-            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix3", 30);
+            collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation("Animations/animation_phoenix3");
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.Phoenix);
@@ -1475,7 +1475,7 @@ namespace MatchSolitaire.View
             collectibleTheme.AnimationSpriteSheet = new SpriteSheetAnimation(new string[] {
                 "Animations/animation_phoenix_0",
                 "Animations/animation_phoenix_1",
-            }, 30);
+            });
             AddCollectibleTheme(collectibleTheme);
 
             collectibleTheme = new CollectibleTheme(Collectible.FinalTrophy);

@@ -181,9 +181,10 @@ namespace MatchSolitaire.ViewModel
         public bool EnableLargePurchases => GetBool(false);
 
         /// <summary>
-        /// True or false to force ads off or on; null to follow the remote configuration.
+        /// True or false to force ads off or on; null to follow the purchase and the remote configuration. Nothing in the
+        /// game sets it, and it is not read from the preferences, so that no edit of them passes the purchase check.
         /// </summary>
-        public bool? IsAdvertisingDisabledOverride => Store.TryGetValue(nameof(IsAdvertisingDisabledOverride), out bool value) ? value : (bool?)null;
+        public bool? IsAdvertisingDisabledOverride { get; }
 
         public bool IsRemoteAdsEnabled { get => GetBool(true); set => Set(value); }
 

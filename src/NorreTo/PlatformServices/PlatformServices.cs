@@ -1,7 +1,13 @@
 using System;
 using System.Diagnostics;
+using Android;
 using Android.OS;
+using Android.Views;
+using Android.App;
+using Android.Net;
+using Android.Provider;
 using Android.Content;
+using Android.Content.Res;
 using Android.Content.PM;
 using Android.Util;
 using System.IO.IsolatedStorage;
@@ -11,6 +17,7 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
+using static Android.Views.View;
 
 using AndroidApp = global::Android.App.Application;
 using static System.Math;
