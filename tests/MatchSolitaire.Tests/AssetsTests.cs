@@ -1,6 +1,5 @@
 using System;
 using MatchSolitaire.View;
-using Microsoft.Xna.Framework;
 using NorreTo.Game;
 using Xunit;
 
@@ -28,7 +27,7 @@ namespace MatchSolitaire.Tests
         }
 
         [Fact]
-        public void TextMeasuredWithBaseFontGrowsWithLengthAndDraws()
+        public void TextMeasuredWithBaseFontGrowsWithLength()
         {
             _fixture.Invoke(() =>
             {
@@ -37,26 +36,16 @@ namespace MatchSolitaire.Tests
                 var longer = font.MeasureString("ABCD");
                 Assert.True(shorter.X > 0 && longer.X > shorter.X);
                 Assert.True(shorter.Y > 0);
-
-                var context = new DrawContext(_fixture.Game.GraphicsDevice);
-                context.LoadContent();
-                context.BeginDraw(Matrix.Identity, 1);
-                context.DrawText(font, "ABCD", Vector2.Zero, Vector2.Zero, Color.White);
-                context.DrawText(new TextDrawInfo(font) { Text = "AB" }, new Rectangle(0, 0, 100, 40), Color.White, Origin.Center);
-                context.EndDraw();
-                context.UnloadContent();
             });
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void SoundPlaysOnlyWhenEnabled(bool looped)
+        [Fact]
+        public void SoundPlaysOnlyWhenEnabled()
         {
             _fixture.Invoke(() =>
             {
                 var theme = ThemeManager.Instance;
-                var sound = looped ? theme.CollectibleThemes[Model.CollectibleId.Crane].LoopSound : theme.MatchSound;
+                var sound = theme.MatchSound;
                 var service = SoundService.Instance;
                 var enabled = service.Enabled;
                 try

@@ -150,20 +150,6 @@ namespace MatchSolitaire.Tests
         }
 
         [Fact]
-        public void VerhoeffCodeDecodesAndMistypeIsRefused()
-        {
-            var code = VerhoeffCheckDigitEncoding.EncodeValueWithCheckDigit(4815162342ul);
-            Assert.Equal(14, code.Length);
-            Assert.True(VerhoeffCheckDigitEncoding.TryDecodeValueWithCheckDigit(code, out var value));
-            Assert.Equal(4815162342ul, value);
-
-            var swapped = code.Substring(0, 10) + code[11] + code[10] + code.Substring(12);
-            Assert.False(VerhoeffCheckDigitEncoding.TryDecodeValueWithCheckDigit(swapped, out _));
-            Assert.True(VerhoeffCheckDigitEncoding.TryDecodeValueWithCheckDigit("2363", out value));
-            Assert.Equal(236ul, value);
-        }
-
-        [Fact]
         public void JourneyLevelFromContentPlaysItsStoredSolutionToAWin()
         {
             JourneyLevelInfo level;

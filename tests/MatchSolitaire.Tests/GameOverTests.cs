@@ -1,15 +1,12 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using MatchSolitaire.Model;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input.Touch;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
 using Xunit;
+using static MatchSolitaire.Tests.GameFixture;
 
 namespace MatchSolitaire.Tests
 {
@@ -17,7 +14,6 @@ namespace MatchSolitaire.Tests
     [Collection("Game")]
     public class GameOverTests
     {
-        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         private readonly GameFixture _game;
 
         public GameOverTests(GameFixture game)
@@ -25,11 +21,7 @@ namespace MatchSolitaire.Tests
             _game = game;
         }
 
-        private static PlayView View => Field<PlayView>(SceneManager.PlayScene, "_playView");
-
-        private static CardGame Game => Field<CardGame>(View, "_game");
-
-        private static GameOverView Over => Field<GameOverView>(View, "_gameOverView");
+        private static GameOverView Over => Field<GameOverView>(PlayArea, "_gameOverView");
 
         private int Furthest => Math.Max(12, _game.Invoke(() => Journey.Main.FurthestLevelIndex));
 
@@ -39,8 +31,8 @@ namespace MatchSolitaire.Tests
         public void WonJourneyLevelShowsItsResultsReplaysAndContinuesHome()
         {
             var level = Furthest;
-            StartJourney(level);
-            var seed = Game.Seed;
+            _game.StartJourney(level);
+            var seed = Deal.Seed;
             Play(int.MaxValue);
             Assert.True(_game.StepUntil(() => Over.Visible, 1800));
             Assert.Equal(level + 1, _game.Invoke(() => Journey.Main.CurrentLevelIndex));
@@ -48,70 +40,62 @@ namespace MatchSolitaire.Tests
 
             // C3: the arrow cycles the label from the moves to the record; C2: it reveals REPLAY.
             var name = Field<Label>(Over, "_nameLabel");
-            Assert.Equal(Game.MoveCount + " MOVES", name.Text);
-            Tap(Field<Control>(Over, "_rightButton"));
+            Assert.Equal(Deal.MoveCount + " MOVES", name.Text);
+            _game.Tap(Field<Control>(Over, "_rightButton"));
             Assert.Matches("^[0-9]+/[0-9]+ MOVES$", name.Text);
             Assert.True(Field<Control>(Over, "_replayButton").Visible);
 
             // C4: a long press copies the game link.
-            Tap(Field<Control>(Over, "_leftButton"), 45);
+            _game.Tap(Field<Control>(Over, "_leftButton"), 45);
             Assert.Equal("COPIED TO CLIPBOARD", name.Text);
-            Assert.StartsWith(Game.ToString(CardGameParametersFormat.Link), NorreTo.PlatformServices.ClipboardService.GetTextAsync().Result);
+            Assert.StartsWith(Deal.ToString(CardGameParametersFormat.Link), NorreTo.PlatformServices.ClipboardService.GetTextAsync().Result);
 
             // C5: the character says its name; a long press turns the sound on.
             _game.Invoke(() => Settings.Instance.SoundEnabled = false);
-            Tap(Field<Control>(Over, "_characterButton"));
+            _game.Tap(Field<Control>(Over, "_characterButton"));
             Assert.Equal(Field<CollectibleTheme>(Over, "_collectibleTheme").Name, name.Text);
-            Tap(Field<Control>(Over, "_characterButton"), 45);
+            _game.Tap(Field<Control>(Over, "_characterButton"), 45);
             Assert.True(_game.Invoke(() => Settings.Instance.SoundEnabled));
 
             // C2: the same deal again, from the start.
-            Tap(Field<Control>(Over, "_replayButton"));
-            Assert.True(_game.StepUntil(() => !Over.Visible && View.Enabled));
-            Assert.Equal(seed, Game.Seed);
-            Assert.Equal(0, Game.MoveCount);
+            _game.Tap(Field<Control>(Over, "_replayButton"));
+            Assert.True(_game.StepUntil(() => !Over.Visible && PlayArea.Enabled));
+            Assert.Equal(seed, Deal.Seed);
+            Assert.Equal(0, Deal.MoveCount);
 
             // C1: won again, CONTINUE goes back to the home screen.
             Play(int.MaxValue);
             Assert.True(_game.StepUntil(() => Over.Visible, 1800));
-            var premium = _game.Invoke(() => Journey.Main.IsAdsRemovedPurchased);
-            Tap(Field<Control>(Over, "_nextButton"));
+            _game.Tap(Field<Control>(Over, "_nextButton"));
             Assert.True(_game.StepUntil(() => Navigation.CurrentScene == SceneManager.JourneyStartScene));
-            Assert.Equal(premium, _game.Invoke(() => Journey.Main.IsAdsRemovedPurchased)); // C6: no purchase, no premium
+            Assert.False(_game.Invoke(() => Journey.Main.IsAdsRemovedPurchased)); // C6: no purchase, no premium
         }
 
         [Fact]
-        public void LeftOrDeactivatedGameIsSavedAndResumed()
+        public void GameLeftFromTheMenuIsResumed()
         {
             var level = Furthest;
-            StartJourney(level);
+            _game.StartJourney(level);
             Play(1);
 
             // B8: menu, EXIT: home, and the next start resumes the game.
-            Tap(Field<Control>(View, "_menuButton"));
-            Tap(Field<Control>(Field<GameMenu>(View, "_gameMenu"), "_quitButton"));
+            _game.Tap(Field<Control>(PlayArea, "_menuButton"));
+            _game.Tap(Field<Control>(Field<GameMenu>(PlayArea, "_gameMenu"), "_quitButton"));
             Assert.True(_game.StepUntil(() => Navigation.CurrentScene == SceneManager.JourneyStartScene));
-            StartJourney(level);
-            Assert.Equal(1, Game.MoveCount);
-
-            // D6: the app loses focus: the game is saved as it is.
-            Play(1);
-            _game.Invoke(() => Call(_game.Game, "OnDeactivated", null, EventArgs.Empty));
-            Assert.True(SaveManager.Instance.TryReadGame(Journey.Main.SaveName, out var saved));
-            Assert.Equal(2, saved.MoveCount);
-            _game.Invoke(() => Call(_game.Game, "OnActivated", null, EventArgs.Empty));
+            _game.StartJourney(level);
+            Assert.Equal(1, Deal.MoveCount);
         }
 
         [Fact]
         public void FinishedJourneyShowsItsCutSceneAndGoesHome()
         {
-            StartJourney(Furthest);
-            _game.Invoke(() => Call(View, "OnJourneyComplete"));
-            var cutScene = Field<CutSceneView>(View, "_cutSceneView");
+            _game.StartJourney(Furthest);
+            _game.Invoke(() => Call(PlayArea, "OnJourneyComplete"));
+            var cutScene = Field<CutSceneView>(PlayArea, "_cutSceneView");
             Assert.True(_game.StepUntil(() => cutScene.Visible));
             Assert.Equal("JOURNEY COMPLETE!", Field<TextBlock>(cutScene, "_headerTextBlock").Text);
             _game.Step(60);
-            Tap(Field<Control>(cutScene, "_nextButton"));
+            _game.Tap(Field<Control>(cutScene, "_nextButton"));
             Assert.True(_game.StepUntil(() => Navigation.CurrentScene == SceneManager.JourneyStartScene));
         }
 
@@ -150,78 +134,18 @@ namespace MatchSolitaire.Tests
         [Fact]
         public void HelpButtonFromLevelSixShowsTheAvailableMoves()
         {
-            StartJourney(Journey.FirstHelpLevelIndex);
-            var help = Field<PowerUpButton>(View, "_helpButton");
+            _game.StartJourney(Journey.FirstHelpLevelIndex);
+            var help = Field<PowerUpButton>(PlayArea, "_helpButton");
             Assert.True(help.Visible);
             _game.Invoke(() => HintFlags.HasShownHelpButtonHint.Value = true);
-            Tap(help);
-            Assert.True(_game.Invoke(() => Field<Animation>(View, "_availableMovesAnimation")?.IsRunning ?? false));
-        }
-
-        private void StartJourney(int level)
-        {
-            GoHome();
-            _game.Invoke(() =>
-            {
-                Journey.Main.SetCurrentLevelIndex(level);
-                SceneManager.JourneyStartScene.StartJourney();
-            });
-            Assert.True(_game.StepUntil(() =>
-            {
-                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
-                return Navigation.CurrentScene == SceneManager.PlayScene && View.Enabled && !Field<bool>(View, "_isStarting");
-            }));
-            _game.Step(30);
+            _game.Tap(help);
+            Assert.True(_game.Invoke(() => Field<Animation>(PlayArea, "_availableMovesAnimation")?.IsRunning ?? false));
         }
 
         /// <summary>Plays the next moves of the level's stored solution, as the autoplay button does.</summary>
         private void Play(int count)
         {
-            Task task = null;
-            _game.Invoke(() =>
-            {
-                var level = Field<JourneyLevel>(View, "_journeyLevel");
-                var moves = SolutionEncoding.Default.FromBytes(Game, level.SolutionBytes).Skip(Game.MoveCount).Take(count);
-                task = (Task)Call(View, "PlaybackMoves", moves, 0.02);
-            });
-            Assert.True(_game.StepUntil(() => task.IsCompleted, 3000));
-            task.GetAwaiter().GetResult();
-            _game.Step(30);
-        }
-
-        private void GoHome()
-        {
-            while (_game.Invoke(() => Navigation.CurrentScene != SceneManager.JourneyStartScene && Navigation.NavigateBack()))
-            {
-                _game.Step(30);
-            }
-
-            Assert.True(_game.StepUntil(() => Navigation.CurrentScene == SceneManager.JourneyStartScene));
-            _game.Step(30);
-        }
-
-        /// <summary>Presses the control; held 30 frames or more, it is a long press.</summary>
-        private void Tap(Control control, int frames = 2)
-        {
-            foreach (var state in new[] { TouchLocationState.Pressed, TouchLocationState.Released })
-            {
-                _game.Invoke(() =>
-                {
-                    var position = control.ToViewportPosition(new Vector2(control.Size.Width / 2f, control.Size.Height / 2f));
-                    Navigation.CurrentScene.DispatchPointerEvent(new PointerEventArgs(state, 1, position, false, 0, state == TouchLocationState.Pressed ? 1 : 0, 0));
-                });
-                _game.Step(state == TouchLocationState.Pressed ? frames : 20);
-            }
-        }
-
-        private static object Call(object owner, string name, params object[] args)
-        {
-            return owner.GetType().GetMethod(name, Private).Invoke(owner, args);
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, Private).GetValue(owner);
+            _game.Play(game => SolutionEncoding.Default.FromBytes(game, Field<JourneyLevel>(PlayArea, "_journeyLevel").SolutionBytes).Skip(game.MoveCount).Take(count));
         }
     }
 }

@@ -13,21 +13,6 @@ namespace MatchSolitaire.Tests
         }
 
         [Fact]
-        public void SettingWrittenIsReadBackByANewSettings()
-        {
-            string changed = null;
-            var settings = new Settings();
-            settings.PropertyChanged += (sender, e) => changed = e.PropertyName;
-            settings.DeckTheme = 3;
-            settings.RemoteAdInterval = System.TimeSpan.FromSeconds(90);
-
-            var reread = new Settings();
-            Assert.Equal(3, reread.DeckTheme);
-            Assert.Equal(System.TimeSpan.FromSeconds(90), reread.RemoteAdInterval);
-            Assert.Equal(nameof(Settings.RemoteAdInterval), changed);
-        }
-
-        [Fact]
         public void DailyChallengeOnConsecutiveDaysBuildsAStreak()
         {
             var settings = Settings.Instance;

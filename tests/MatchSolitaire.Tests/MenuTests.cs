@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Threading;
-using System.Threading.Tasks;
 using MatchSolitaire.Client;
-using MatchSolitaire.Store;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input.Touch;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
 using Xunit;
+using static MatchSolitaire.Tests.GameFixture;
 
 namespace MatchSolitaire.Tests
 {
@@ -27,45 +22,47 @@ namespace MatchSolitaire.Tests
         public MenuTests(GameFixture game)
         {
             _game = game;
-            SwitchDevice();
+            NewDevice();
         }
 
         [Fact]
         public void StatisticsViewShowsRankFromServerAndATapClosesIt()
         {
-            var home = GoHome();
-            _game.Invoke(() => home.ShowStatisticsView());
+            var home = _game.GoHome();
+            _game.Tap(Field<Control>(Field<MainFlipViewItem>(home, "_mainFlipViewItem"), "_statsButton"));
             var stats = Field<StatisticsView>(home, "_statisticsView");
             Assert.True(_game.StepUntil(() => Field<Label>(stats, "_rank").Text is string rank && rank.StartsWith("#") && rank != "#0"));
-            Tap(stats);
+            _game.Tap(stats);
             Assert.False(_game.Invoke(() => stats.Visible));
         }
 
         [Fact]
-        public void StoreShowsTilesAndAPurchaseIsUnavailableAndGrantsNothing()
+        public void StoreTileTappedGrantsNothingWithoutPayment()
         {
-            Tap(Field<Control>(GoHome(), "_coinView"));
+            _game.Tap(Field<Control>(_game.GoHome(), "_coinView"));
             var store = Await<StoreScene>();
-            var tile = _game.Invoke(() => Field<List<StoreTileView>>(store, "_tileViews").First(t => t.ProductId == StoreProductInfo.Coins150.ProductId && t.Visible));
+            var free = new[] { StoreProductInfo.Invitation.ProductId, StoreProductInfo.SendCoins.ProductId };
+            var tile = _game.Invoke(() => Field<List<StoreTileView>>(store, "_tileViews").First(t => t.Visible && !free.Contains(t.ProductId)));
             int coins = _game.Invoke(() => Journey.Main.CoinCount);
-            Assert.Equal(InAppPurchaseResult.Failed, InAppPurchaseManager.Instance.PurchaseProductAsync(new InAppPurchaseProduct(tile.ProductId, "$1")).Result);
-            _game.Step(5);
+            _game.Tap(tile);
+            _game.Step(30);
             Assert.Equal(coins, _game.Invoke(() => Journey.Main.CoinCount));
+            Assert.False(_game.Invoke(() => Journey.Main.IsAdsRemovedPurchased));
         }
 
         [Fact]
         public void CommunityLinksAndInviteOpenTheirTargets()
         {
-            var scene = Open<CommunityScene>(home => home.ShowCommunityView());
+            var scene = Open<CommunityScene>("_contactButton");
             string opened = Opened(() =>
             {
                 foreach (var text in new[] { "CHAT", "WATCH", "FOLLOW", "RATE", "INVITE" })
                 {
-                    Tap(Button(scene, text));
+                    _game.Tap(Button(scene, text));
                 }
                 var instructions = Field<InstructionsView>(scene, "_instructionsView");
                 Assert.True(_game.StepUntil(() => instructions.Visible));
-                Tap(Field<Control>(instructions, "_okButton"));
+                _game.Tap(Field<Control>(instructions, "_okButton"));
                 _game.StepUntil(() => false, 60);
             });
             foreach (var target in new[] { "discord.gg", "twitch.tv", "facebook.com", "market://details", "download?ref=" })
@@ -77,8 +74,8 @@ namespace MatchSolitaire.Tests
         [Fact]
         public void AboutLinksOpenHelpMailGamesAndCredits()
         {
-            var scene = Open<AboutScene>(home => home.ShowAboutView());
-            string opened = Opened(() => Array.ForEach(new[] { "HELP", "SUPPORT", "GAMES", "CREDITS" }, text => Tap(Button(scene, text))));
+            var scene = Open<AboutScene>("_aboutButton");
+            string opened = Opened(() => Array.ForEach(new[] { "HELP", "SUPPORT", "GAMES", "CREDITS" }, text => _game.Tap(Button(scene, text))));
             Assert.Contains("help.example", opened);
             Assert.Contains("mailto:", opened);
             Assert.Contains("games.example", opened);
@@ -90,28 +87,28 @@ namespace MatchSolitaire.Tests
         {
             _game.Invoke(() => Journey.Main.CollectReward(Reward.CreateCoinReward(30)));
             int coins = _game.Invoke(() => Journey.Main.CoinCount);
-            var community = Open<CommunityScene>(home => home.ShowCommunityView());
-            Tap(Button(community, "GIFT"));
+            var community = Open<CommunityScene>("_contactButton");
+            _game.Tap(Button(community, "GIFT"));
             var send = Await<GiftSendScene>();
             _game.Invoke(() => Field<NumberKeypad>(send, "_numberKeypad").SetValue(30));
-            string sent = Opened(() => Tap(Field<Control>(send, "_sendButton")));
+            string sent = Opened(() => _game.Tap(Field<Control>(send, "_sendButton")));
             Await<CommunityScene>();
             Assert.Equal(coins - 30, _game.Invoke(() => Journey.Main.CoinCount));
             string code = Regex.Match(sent, @"redeem\?code=(\d+)").Groups[1].Value;
 
-            Tap(Button(community, "GIFT"));
-            Tap(Field<Control>(Await<GiftSendScene>(), "_historyButton"));
+            _game.Tap(Button(community, "GIFT"));
+            _game.Tap(Field<Control>(Await<GiftSendScene>(), "_historyButton"));
             var tiles = Field<List<GiftTileView>>(Await<GiftHistoryScene>(), "_tileViews");
             Assert.True(_game.StepUntil(() => tiles.Count == 1));
             _game.Step(30);
-            Assert.Contains("redeem?code=" + code, Opened(() => Tap(tiles[0])));
+            Assert.Contains("redeem?code=" + code, Opened(() => _game.Tap(tiles[0])));
 
-            SwitchDevice();
+            NewDevice();
             coins = _game.Invoke(() => Journey.Main.CoinCount);
-            Tap(Button(OpenSettings(), "REDEEM"));
+            _game.Tap(Button(OpenSettings(), "REDEEM"));
             var redeem = Await<GiftRedeemScene>();
             _game.Invoke(() => Field<NumberKeypad>(redeem, "_numberKeypad").SetValue(ulong.Parse(code)));
-            Tap(Field<Control>(redeem, "_sendButton"));
+            _game.Tap(Field<Control>(redeem, "_sendButton"));
             Await<SettingsScene>();
             Assert.Equal(coins + 30, _game.Invoke(() => Journey.Main.CoinCount));
         }
@@ -119,15 +116,15 @@ namespace MatchSolitaire.Tests
         [Fact]
         public void LinkCodeFromOldDeviceLinksTheNewOneAndRestoreSyncs()
         {
-            Tap(Button(OpenSettings(), "LINK"));
-            Tap(Button(Await<LinkScene>(), "OLD DEVICE"));
+            _game.Tap(Button(OpenSettings(), "LINK"));
+            _game.Tap(Button(Await<LinkScene>(), "OLD DEVICE"));
             var view = Await<LinkViewCodeScene>();
             Assert.True(_game.StepUntil(() => Field<Label>(view, "_codeLabel").Text.Length == 14));
             ulong code = ulong.Parse(_game.Invoke(() => Field<Label>(view, "_codeLabel").Text));
 
-            SwitchDevice();
-            Tap(Button(OpenSettings(), "LINK"));
-            Tap(Button(Await<LinkScene>(), "NEW DEVICE"));
+            NewDevice();
+            _game.Tap(Button(OpenSettings(), "LINK"));
+            _game.Tap(Button(Await<LinkScene>(), "NEW DEVICE"));
             var enter = Await<LinkEnterCodeScene>();
             var instructions = Field<InstructionsView>(enter, "_instructionsView");
             void Answer(string start, ulong? entered = null)
@@ -135,10 +132,10 @@ namespace MatchSolitaire.Tests
                 if (entered != null)
                 {
                     _game.Invoke(() => Field<NumberKeypad>(enter, "_numberKeypad").SetValue(entered.Value));
-                    Tap(Field<Control>(enter, "_linkButton"));
+                    _game.Tap(Field<Control>(enter, "_linkButton"));
                 }
                 Assert.True(_game.StepUntil(() => instructions.Visible && Field<TextBlock>(instructions, "_textBlock").Text.StartsWith(start)), start);
-                Tap(Field<Control>(instructions, "_okButton"));
+                _game.Tap(Field<Control>(instructions, "_okButton"));
             }
             Answer("LINKING A DEVICE IS A PERMANENT");
             Answer("ENTER THE LINK CODE");
@@ -148,16 +145,17 @@ namespace MatchSolitaire.Tests
 
             var settings = OpenSettings();
             _game.Invoke(() => { Settings.Instance.SyncedLevelIndex = -5; GameClient.Instance.ResetSyncTimer(); });
-            Tap(Button(settings, "RESTORE PURCHASES"));
+            _game.Tap(Button(settings, "RESTORE PURCHASES"));
             Assert.True(_game.StepUntil(() => Settings.Instance.SyncedLevelIndex != -5));
         }
 
-        private Scene OpenSettings() => Open<SettingsScene>(home => home.ShowSettingsView());
+        private Scene OpenSettings() => Open<SettingsScene>("_settingsButton");
 
-        private Scene Open<T>(Action<JourneyStartScene> show)
+        /// <summary>Opens a scene with the title page's button.</summary>
+        private Scene Open<T>(string button)
         {
-            var home = GoHome();
-            _game.Invoke(() => show(home));
+            _game.GoHome(0);
+            _game.Tap(Field<Control>(_game.Page<TitleFlipViewItem>(), button));
             return Await<T>();
         }
 
@@ -168,21 +166,11 @@ namespace MatchSolitaire.Tests
             return _game.Invoke(() => _game.Game.Navigation.CurrentScene);
         }
 
-        /// <summary>Makes the game another device: it forgets its credentials, so its next call gets a new account.</summary>
-        private void SwitchDevice()
+        /// <summary>Makes the game another device, with a new account.</summary>
+        private void NewDevice()
         {
-            _game.Invoke(() =>
-            {
-                var keyChain = new NorreTo.KeyChain.KeyChain("com.draritia.matchsolitaire");
-                keyChain.RemoveValue("accessToken");
-                keyChain.RemoveValue("proofKey");
-                Settings.Instance.AccessToken = null;
-                Settings.Instance.ProofKey = null;
-                Settings.Instance.InvitationCode = 0;
-                GameClient.Instance.ResetSyncTimer();
-            });
-            Task.Run(() => GameClient.Instance.SyncProgressAsync()).Wait(TimeSpan.FromSeconds(30)); // the new account first
-            _game.Step(30);
+            _game.Invoke(SwitchDevice);
+            _game.Sync();
         }
 
         private string Opened(Action action)
@@ -206,36 +194,6 @@ namespace MatchSolitaire.Tests
         private Control Button(Scene scene, string text)
         {
             return _game.Invoke(() => Field<StackLayout>(scene, "_layout").Children.OfType<TextButton>().Single(b => b.Text == text));
-        }
-
-        private JourneyStartScene GoHome()
-        {
-            while (_game.Invoke(() => _game.Game.Navigation.CurrentScene != SceneManager.JourneyStartScene && _game.Game.Navigation.NavigateBack()))
-            {
-                _game.Step(30);
-            }
-
-            return (JourneyStartScene)Await<JourneyStartScene>();
-        }
-
-        private void Tap(Control control)
-        {
-            foreach (var state in new[] { TouchLocationState.Pressed, TouchLocationState.Released })
-            {
-                _game.Invoke(() =>
-                {
-                    var position = control.ToViewportPosition(new Vector2(control.Size.Width / 2f, control.Size.Height / 2f));
-                    _game.Game.Navigation.CurrentScene.DispatchPointerEvent(new PointerEventArgs(state, 1, position, false, 0, state == TouchLocationState.Pressed ? 1 : 0, 0));
-                });
-                _game.Step(2);
-            }
-
-            Thread.Sleep(300); // a button ignores a second tap within its minimum tap time
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Reflection;
 using MatchSolitaire.Model;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
@@ -7,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using NorreTo.Game;
 using Xunit;
+using static MatchSolitaire.Tests.GameFixture;
 
 namespace MatchSolitaire.Tests
 {
@@ -23,128 +22,97 @@ namespace MatchSolitaire.Tests
             _fixture = fixture;
         }
 
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
 
-        private static PlayView View => Field<PlayView>(SceneManager.PlayScene, "_playView");
-
-        private static CardGame Game => Field<CardGame>(View, "_game");
-
-        private static CardStack Column(int index) => Game.Board.PlayingStacks[index];
+        private static CardStack Column(int index) => Deal.Board.PlayingStacks[index];
 
         [Fact]
         public void JourneyLevelStartsFromTheMainPage()
         {
-            var navigation = _fixture.Game.Navigation;
-            _fixture.Invoke(() =>
-            {
-                while (navigation.CanNavigateBack)
-                {
-                    navigation.NavigateBack();
-                }
-            });
-            Assert.True(_fixture.StepUntil(() => navigation.CurrentScene == SceneManager.JourneyStartScene || navigation.CurrentScene == SceneManager.PlayScene));
-
-            // The level button of the Main page (a first start goes there by itself).
-            _fixture.Invoke(() =>
-            {
-                if (navigation.CurrentScene == SceneManager.JourneyStartScene)
-                {
-                    SceneManager.JourneyStartScene.StartJourney();
-                }
-            });
-
-            // A hint shown the first time at this level waits for the player to dismiss it.
-            Assert.True(_fixture.StepUntil(() =>
-            {
-                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
-                return navigation.CurrentScene == SceneManager.PlayScene && View.Enabled;
-            }));
-            Assert.NotNull(Field<JourneyLevel>(View, "_journeyLevel"));
-            Assert.False(Game.IsComplete);
+            _fixture.StartJourney();
+            Assert.Equal(Journey.Main.CurrentLevelIndex, Field<JourneyLevel>(PlayArea, "_journeyLevel").LevelIndex);
+            Assert.False(Deal.IsComplete);
         }
 
         [Fact]
         public void TappingMatchingTopCardsCollectsThemUntilTheGameIsOver()
         {
-            StartDeal();
+            _fixture.StartDeal();
 
             // The aces on top of columns 0, 2 and 3, then the twos, then the threes (column 2 holds one of each).
             for (var match = 0; match < 3; match++)
             {
-                var remaining = Game.MatchesRemainingCount;
+                var remaining = Deal.MatchesRemainingCount;
                 var value = Column(2).TopCard.Value;
-                foreach (var stack in Game.Board.PlayingStacks)
+                foreach (var stack in Deal.Board.PlayingStacks)
                 {
                     if (stack.TopCard != null && stack.TopCard.Value == value)
                     {
-                        Tap(Center(stack.TopCard.View));
+                        TapInView(Center(stack.TopCard.View));
                     }
                 }
 
-                Assert.Equal(remaining - 1, Game.MatchesRemainingCount);
-                Assert.Equal(3 * (match + 1), Game.Board.CompletedStack.Count);
+                Assert.Equal(remaining - 1, Deal.MatchesRemainingCount);
+                Assert.Equal(3 * (match + 1), Deal.Board.CompletedStack.Count);
             }
 
-            Assert.True(Game.IsComplete);
-            var gameOverView = Field<GameOverView>(View, "_gameOverView");
+            Assert.True(Deal.IsComplete);
+            var gameOverView = Field<GameOverView>(PlayArea, "_gameOverView");
             Assert.True(_fixture.StepUntil(() => gameOverView.Visible, 1200));
         }
 
         [Fact]
         public void DraggingACardMovesItOnlyWhereTheRulesAllowAndUndoBringsItBack()
         {
-            StartDeal();
+            _fixture.StartDeal();
             var ace = Column(0).TopCard;
 
             // An ace does not stack on an ace: it goes back.
             Drag(ace.View, Center(Column(2).TopCard.View));
             Assert.Same(ace, Column(0).TopCard);
-            Assert.Equal(0, Game.MoveCount);
+            Assert.Equal(0, Deal.MoveCount);
 
             // It stacks on the two of its suit.
             var two = Column(1).TopCard;
             Drag(ace.View, Center(two.View));
             Assert.Same(ace, Column(1).TopCard);
             Assert.Equal(1, Column(0).Count);
-            Assert.Equal(1, Game.MoveCount);
+            Assert.Equal(1, Deal.MoveCount);
 
             // The undo button puts it back.
-            var undoButton = Field<PowerUpButton>(View, "_powerUp1Button");
-            Tap(undoButton.Position);
+            Undo();
             Assert.Same(ace, Column(0).TopCard);
             Assert.Same(two, Column(1).TopCard);
-            Assert.Equal(0, Game.MoveCount);
+            Assert.Equal(0, Deal.MoveCount);
         }
 
         [Fact]
         public void LongPressLocksARunThatTapsMoveCardByCardAndRedoReplays()
         {
-            StartDeal();
+            _fixture.StartDeal();
 
             // Right-click is the instant long-press: column 2 (A on 2 on 3) stays locked while its cards go one per tap.
-            Pointer(TouchLocationState.Pressed, Center(Column(2).TopCard.View), PointerButton.Right);
-            Pointer(TouchLocationState.Released, Center(Column(2).TopCard.View), PointerButton.Right);
+            _fixture.TapAt(ToViewport(Center(Column(2).TopCard.View)), button: PointerButton.Right);
             var ace = Column(2).TopCard;
-            Tap(Center(Column(1).TopCard.View));
+            TapInView(Center(Column(1).TopCard.View));
             var two = Column(2).TopCard;
-            Tap(Center(Column(3).TopCard.View));
+            TapInView(Center(Column(3).TopCard.View));
             Assert.Same(ace, Column(1).TopCard);
             Assert.Same(two, Column(3).TopCard);
 
-            // Undo twice, then the redo half of the undo button.
-            var undoButton = Field<PowerUpButton>(View, "_powerUp1Button");
-            Tap(undoButton.Position);
-            Tap(undoButton.Position);
-            Tap(undoButton.Position + new Vector2(undoButton.Size.Width / 2f + 20, 0));
+            // Undo twice, then the redo half of the undo button replays both.
+            Undo();
+            Undo();
+            var undoButton = Field<PowerUpButton>(PlayArea, "_powerUp1Button");
+            TapInView(undoButton.Position + new Vector2(undoButton.Size.Width / 2f + 20, 0));
             Assert.Same(ace, Column(1).TopCard);
-            Assert.Equal(1, Game.MoveCount);
+            Assert.Equal(1, Deal.MoveCount);
+            TapInView(undoButton.Position + new Vector2(undoButton.Size.Width / 2f + 20, 0));
+            Assert.Same(two, Column(3).TopCard);
+            Assert.Equal(2, Deal.MoveCount);
         }
 
         [Fact]
-        public void PowerUpsPushWildAndCollect()
+        public void PowerUpsPushWildAndCollectAndUndoGivesBackOnlyWhatTheUseTook()
         {
             _fixture.Invoke(() =>
             {
@@ -153,124 +121,85 @@ namespace MatchSolitaire.Tests
                     Journey.Main.CollectReward(Reward.CreatePowerUpReward(powerUp, 1));
                 }
             });
-            StartDeal();
+            _fixture.StartDeal();
+            var sinks = Journey.Main.GetItemCount(PowerUp.Sink);
             var ace = Column(2).TopCard;
-            Tap(Field<PowerUpButton>(View, "_powerUp2Button").Position);
-            Tap(Center(ace.View));
+            TapInView(Field<PowerUpButton>(PlayArea, "_powerUp2Button").Position);
+            TapInView(Center(ace.View));
             Assert.Same(ace, Column(2).GetAt(0));
+            Assert.Equal(sinks - 1, Journey.Main.GetItemCount(PowerUp.Sink));
+            Undo();
+            Assert.Same(ace, Column(2).TopCard);
+            Assert.Equal(sinks, Journey.Main.GetItemCount(PowerUp.Sink));
 
             var card = Column(0).TopCard;
-            Tap(Field<PowerUpButton>(View, "_powerUp3Button").Position);
-            Tap(Center(card.View));
+            TapInView(Field<PowerUpButton>(PlayArea, "_powerUp3Button").Position);
+            TapInView(Center(card.View));
             Assert.True(card.IsWild);
 
-            Tap(Field<PowerUpButton>(View, "_powerUp4Button").Position);
-            Tap(Center(Column(1).TopCard.View));
-            Assert.Equal(2, Game.MatchesRemainingCount);
+            TapInView(Field<PowerUpButton>(PlayArea, "_powerUp4Button").Position);
+            TapInView(Center(Column(1).TopCard.View));
+            Assert.Equal(2, Deal.MatchesRemainingCount);
+
+            // Before journey level 24 the power-ups are free: the use takes nothing, so the undo gives nothing back.
+            _fixture.StartJourney(21);
+            var collects = Journey.Main.GetItemCount(PowerUp.Collect);
+            var matches = Deal.MatchesRemainingCount;
+            TapInView(Field<PowerUpButton>(PlayArea, "_powerUp4Button").Position);
+            TapInView(Center(Column(0).TopCard.View));
+            Assert.Equal(matches - 1, Deal.MatchesRemainingCount);
+            Undo();
+            Assert.Equal(matches, Deal.MatchesRemainingCount);
+            Assert.Equal(collects, Journey.Main.GetItemCount(PowerUp.Collect));
         }
 
         [Fact]
         public void StockDealsAndMenuRestartNewAndSolveWork()
         {
             // The menu offers RESTART once the journey is past its tutorial levels.
-            _fixture.Invoke(() =>
-            {
-                Settings.Instance.SyncedLevelIndex = System.Math.Max(12, Settings.Instance.SyncedLevelIndex);
-                Journey.Main.SyncLevelIndex();
-                Journey.Main.SetCurrentLevelIndex(Journey.Main.FurthestLevelIndex);
-            });
-            StartDeal(GameType.HalfDeal);
-            Tap(Field<CardStackView>(View, "_stockStackView").Bounds.Center.ToVector2());
-            Assert.Equal(0, Game.Board.StockStack.Count);
+            _fixture.GoHome();
+            _fixture.Invoke(() => Journey.Main.SetCurrentLevelIndex(Journey.Main.FurthestLevelIndex));
+            _fixture.StartDeal(GameType.HalfDeal);
+            TapInView(Field<CardStackView>(PlayArea, "_stockStackView").Bounds.Center.ToVector2());
+            Assert.Equal(0, Deal.Board.StockStack.Count);
 
             // The goal and the seed label answer a tap.
-            Tap(Field<GoalView>(View, "_goalView").Position + new Vector2(0, 40));
-            Assert.True(Field<bool>(View, "_isShowingHint"));
-            var seedView = Field<TextButton>(View, "_seedView");
-            Tap(seedView.Position);
+            TapInView(Field<GoalView>(PlayArea, "_goalView").Position + new Vector2(0, 40));
+            Assert.True(Field<bool>(PlayArea, "_isShowingHint"));
+            var seedView = Field<TextButton>(PlayArea, "_seedView");
+            TapInView(seedView.Position);
             Assert.StartsWith("3x1x3h #", seedView.Text);
 
-            var menu = Field<GameMenu>(View, "_gameMenu");
+            var menu = Field<GameMenu>(PlayArea, "_gameMenu");
             MenuTap(menu, "_restartButton");
-            Assert.Equal(1, Game.Board.StockStack.Count);
-            Assert.Equal(0, Game.MoveCount);
+            Assert.Equal(1, Deal.Board.StockStack.Count);
+            Assert.Equal(0, Deal.MoveCount);
 
             // NEW asks first; YES starts the next game of the track.
-            var game = Game;
+            var game = Deal;
             MenuTap(menu, "_skipButton");
             var confirm = _fixture.Invoke(() => SceneManager.PlayScene.ModalControl as InstructionsView);
-            TapIn(confirm, Field<TextButton>(confirm, "_okButton").Position);
-            Assert.True(_fixture.StepUntil(() => Game != game && View.Enabled && !Field<bool>(View, "_isStarting")));
+            TapInView(Field<TextButton>(confirm, "_okButton").Position, confirm);
+            Assert.True(_fixture.StepUntil(() => Deal != game && PlayArea.Enabled && !Field<bool>(PlayArea, "_isStarting")));
 
             _fixture.Invoke(() => Settings.Instance.IsDeveloperModeEnabled = true);
             MenuTap(menu, "_solveButton");
-            var solved = _fixture.StepUntil(() => Game.IsComplete, 1200);
+            var solved = _fixture.StepUntil(() => Deal.IsComplete, 1200);
             _fixture.Invoke(() => Settings.Instance.IsDeveloperModeEnabled = false);
             Assert.True(solved);
-            Assert.True(_fixture.StepUntil(() => Field<GameOverView>(View, "_gameOverView").Visible, 1200));
-        }
-
-        /// <summary>
-        /// Starts a one-suit Match 3 deal on the Levels track: columns [3 A] [3 2] [3 2 A] [2 A], top cards last.
-        /// </summary>
-        private void StartDeal(GameType gameType = GameType.Open)
-        {
-            var game = CardGame.Create(CardGameParameters.Create(3, 1, 3, gameType));
-            var columns = new[]
-            {
-                new[] { CardValue.Three, CardValue.Ace },
-                new[] { CardValue.Three, CardValue.Two },
-                new[] { CardValue.Three, CardValue.Two, CardValue.Ace },
-                new[] { CardValue.Two, CardValue.Ace },
-            };
-            var deck = new List<Card>();
-            for (var row = 0; row < 3; row++)
-            {
-                for (var column = 0; column < game.ColumnCount; column++)
-                {
-                    var values = column < columns.Length ? columns[column] : new CardValue[0];
-                    deck.Add(row < values.Length ? new Card(CardSuit.Hearts, values[row]) : null);
-                }
-            }
-
-            game.Deal(deck, null);
-            Show(() => View.StartLevel(LevelGenerator.Level1, game));
-        }
-
-        private void Show(System.Action start)
-        {
-            // The play scene is shown first: its arrival disables the view until a game has started. A won game's
-            // results are closed as CONTINUE does.
-            _fixture.Invoke(() =>
-            {
-                Field<GameOverView>(View, "_gameOverView").Visible = false;
-                var navigation = _fixture.Game.Navigation;
-                if (navigation.CurrentScene != SceneManager.PlayScene)
-                {
-                    navigation.NavigateTo(SceneManager.PlayScene);
-                }
-            });
-            _fixture.Step(60);
-            _fixture.Invoke(start);
-            Assert.True(_fixture.StepUntil(() =>
-            {
-                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
-                return View.Enabled && !Field<bool>(View, "_isStarting");
-            }));
-            _fixture.Step(30);
-            _fixture.Invoke(() =>
-            {
-                // The start's tips are dismissed, as the player's first tap would.
-                (SceneManager.PlayScene.ModalControl as InstructionsView)?.Hide();
-                typeof(PlayView).GetMethod("ClearHints", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(View, new[] { System.Type.Missing });
-            });
-            _fixture.Step(10);
+            Assert.True(_fixture.StepUntil(() => Field<GameOverView>(PlayArea, "_gameOverView").Visible, 1200));
         }
 
         private void MenuTap(GameMenu menu, string button)
         {
-            Tap(Field<RoundButton>(View, "_menuButton").Position);
-            TapIn(menu, Field<TextButton>(menu, button).Position);
+            TapInView(Field<RoundButton>(PlayArea, "_menuButton").Position);
+            TapInView(Field<TextButton>(menu, button).Position, menu);
+        }
+
+        /// <summary>The undo half of the undo button.</summary>
+        private void Undo()
+        {
+            TapInView(Field<PowerUpButton>(PlayArea, "_powerUp1Button").Position);
         }
 
         private static Vector2 Center(CardView cardView)
@@ -278,39 +207,26 @@ namespace MatchSolitaire.Tests
             return cardView.Position + new Vector2(cardView.Size.Width / 2f, cardView.Size.Height / 2f);
         }
 
-        private void Pointer(TouchLocationState state, Vector2 position, PointerButton button = PointerButton.Left, Control parent = null)
+        private Vector2 ToViewport(Vector2 position, Control parent = null)
         {
-            _fixture.Invoke(() =>
-            {
-                var touchCount = state == TouchLocationState.Released ? 0 : 1;
-                var screenPosition = (parent ?? View).ToViewportPosition(position);
-                SceneManager.PlayScene.DispatchPointerEvent(new PointerEventArgs(state, 1, screenPosition, true, 0, touchCount, 0, 0, button));
-            });
-            _fixture.Step();
+            return _fixture.Invoke(() => (parent ?? PlayArea).ToViewportPosition(position));
         }
 
-        private void Tap(Vector2 position)
+        private void TapInView(Vector2 position, Control parent = null)
         {
-            TapIn(View, position);
-        }
-
-        private void TapIn(Control parent, Vector2 position)
-        {
-            Pointer(TouchLocationState.Pressed, position, PointerButton.Left, parent);
-            Pointer(TouchLocationState.Released, position, PointerButton.Left, parent);
-            _fixture.Step(20);
+            _fixture.TapAt(ToViewport(position, parent));
         }
 
         private void Drag(CardView cardView, Vector2 to)
         {
             var from = Center(cardView);
-            Pointer(TouchLocationState.Pressed, from);
+            _fixture.Pointer(TouchLocationState.Pressed, ToViewport(from));
             for (var i = 1; i <= 4; i++)
             {
-                Pointer(TouchLocationState.Moved, Vector2.Lerp(from, to, i / 4f));
+                _fixture.Pointer(TouchLocationState.Moved, ToViewport(Vector2.Lerp(from, to, i / 4f)));
             }
 
-            Pointer(TouchLocationState.Released, to);
+            _fixture.Pointer(TouchLocationState.Released, ToViewport(to));
             _fixture.Step(30);
         }
     }
