@@ -63,8 +63,8 @@ namespace MatchSolitaire.View
 
             _buttonsLayout = new StackLayout(this)
             {
-                Origin = Origin.Center,
-                HitTestVisible = true
+                HitTestVisible = true,
+                Origin = Origin.Center
             };
             AddChild(_buttonsLayout);
 
