@@ -26,7 +26,8 @@ using Xunit.Abstractions;
 namespace MatchSolitaire.Tests
 {
     /// <summary>
-    /// The real game, created once per test process (it needs a display: run the tests under xvfb-run -a).
+    /// The real game, created once per test process and once per start of StartTests (it needs a display: run the tests
+    /// under xvfb-run -a).
     /// It lives on its own thread, as the graphics context belongs to the thread that created it; tests reach it through
     /// <see cref="Invoke(Action)"/> and advance it frame by frame with <see cref="Step"/>.
     /// </summary>
@@ -136,6 +137,7 @@ namespace MatchSolitaire.Tests
             return false;
         }
 
+        /// <summary>The play scene's view.</summary>
         public static PlayView PlayArea => Field<PlayView>(SceneManager.PlayScene, "_playView");
 
         /// <summary>The deal in the play scene.</summary>
