@@ -63,8 +63,7 @@ namespace MatchSolitaire.Tests
             _game.StartDeal(collectible: CollectibleId.Coin);
             foreach (var column in new[] { 0, 2, 3 })
             {
-                var card = Deal.Board.PlayingStacks[column].TopCard.View;
-                _game.TapAt(_game.Invoke(() => PlayArea.ToViewportPosition(card.Position + new Microsoft.Xna.Framework.Vector2(card.Size.Width / 2f, card.Size.Height / 2f))));
+                _game.TapCard(Deal.Board.PlayingStacks[column].TopCard);
             }
 
             Assert.Equal(coins - 99, _game.Invoke(() => Journey.Main.CoinCount));

@@ -179,6 +179,12 @@ namespace MatchSolitaire.Tests
             Step(20);
         }
 
+        /// <summary>Taps the middle of the card in the play view.</summary>
+        public void TapCard(Card card)
+        {
+            TapAt(Invoke(() => PlayArea.ToViewportPosition(card.View.Position + new Vector2(card.View.Size.Width / 2f, card.View.Size.Height / 2f))));
+        }
+
         /// <summary>Taps the middle of the control once it stands still in the window, as a player does.</summary>
         public void Tap(Control control, int frames = 2)
         {

@@ -47,7 +47,7 @@ namespace MatchSolitaire.Tests
                 {
                     if (stack.TopCard != null && stack.TopCard.Value == value)
                     {
-                        TapInView(Center(stack.TopCard.View));
+                        _fixture.TapCard(stack.TopCard);
                     }
                 }
 
@@ -93,9 +93,9 @@ namespace MatchSolitaire.Tests
             // Right-click is the instant long-press: column 2 (A on 2 on 3) stays locked while its cards go one per tap.
             _fixture.TapAt(ToViewport(Center(Column(2).TopCard.View)), button: PointerButton.Right);
             var ace = Column(2).TopCard;
-            TapInView(Center(Column(1).TopCard.View));
+            _fixture.TapCard(Column(1).TopCard);
             var two = Column(2).TopCard;
-            TapInView(Center(Column(3).TopCard.View));
+            _fixture.TapCard(Column(3).TopCard);
             Assert.Same(ace, Column(1).TopCard);
             Assert.Same(two, Column(3).TopCard);
 
@@ -125,7 +125,7 @@ namespace MatchSolitaire.Tests
             var sinks = Journey.Main.GetItemCount(PowerUp.Sink);
             var ace = Column(2).TopCard;
             TapInView(Field<PowerUpButton>(PlayArea, "_powerUp2Button").Position);
-            TapInView(Center(ace.View));
+            _fixture.TapCard(ace);
             Assert.Same(ace, Column(2).GetAt(0));
             Assert.Equal(sinks - 1, Journey.Main.GetItemCount(PowerUp.Sink));
             Undo();
@@ -134,11 +134,11 @@ namespace MatchSolitaire.Tests
 
             var card = Column(0).TopCard;
             TapInView(Field<PowerUpButton>(PlayArea, "_powerUp3Button").Position);
-            TapInView(Center(card.View));
+            _fixture.TapCard(card);
             Assert.True(card.IsWild);
 
             TapInView(Field<PowerUpButton>(PlayArea, "_powerUp4Button").Position);
-            TapInView(Center(Column(1).TopCard.View));
+            _fixture.TapCard(Column(1).TopCard);
             Assert.Equal(2, Deal.MatchesRemainingCount);
 
             // Before journey level 24 the power-ups are free: the use takes nothing, so the undo gives nothing back.
@@ -146,7 +146,7 @@ namespace MatchSolitaire.Tests
             var collects = Journey.Main.GetItemCount(PowerUp.Collect);
             var matches = Deal.MatchesRemainingCount;
             TapInView(Field<PowerUpButton>(PlayArea, "_powerUp4Button").Position);
-            TapInView(Center(Column(0).TopCard.View));
+            _fixture.TapCard(Column(0).TopCard);
             Assert.Equal(matches - 1, Deal.MatchesRemainingCount);
             Undo();
             Assert.Equal(matches, Deal.MatchesRemainingCount);

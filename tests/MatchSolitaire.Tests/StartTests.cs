@@ -7,7 +7,6 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
-using Microsoft.Xna.Framework;
 using NorreTo.Game;
 using NorreTo.Game.Controls;
 using Xunit;
@@ -97,8 +96,7 @@ namespace MatchSolitaire.Tests
                 game.Tap(ok);
                 Assert.True(game.StepUntil(() => !dialog.Visible && PlayArea.Enabled && !Field<bool>(PlayArea, "_isStarting"), 60));
 
-                var card = game.Invoke(() => Deal.Board.PlayingStacks[0].TopCard.View);
-                game.TapAt(game.Invoke(() => PlayArea.ToViewportPosition(card.Position + new Vector2(card.Size.Width / 2f, card.Size.Height / 2f))));
+                game.TapCard(Deal.Board.PlayingStacks[0].TopCard);
                 return game.Invoke(() => Field<List<CardStackView>>(PlayArea, "_selectedStackViews").Count > 0);
             }
         }
