@@ -78,11 +78,12 @@ foreach (var id in Regex.Matches(source, @"""(Backgrounds/\w+)\.png""").Select(m
 
 // Looped sounds last until their loop's end, so that the loop markers fall inside them.
 var loopEnds = new Dictionary<string, double>();
-foreach (RegexMatch m in Regex.Matches(source, @"AddSoundEffect\(""([^""]+)"",\s*(?:AudioMarker\.Create\(\d+,\s*\d+\)|new AudioMarker \{[^}]*\}),\s*(?:AudioMarker\.Create\((\d+),\s*(\d+)\)|new AudioMarker \{ Sample = (\d+), SampleRate = (\d+)\s*\})"))
+foreach (RegexMatch m in Regex.Matches(source, @"AddSoundEffect\(""([^""]+)"",\s*(?:AudioMarker\.Create\(\d+,\s*\d+\)|new AudioMarker \{[^}]*\}),\s*(?:AudioMarker\.Create\((\d+),\s*(\d+)\)|new AudioMarker \{ Sample = ([^,]+), SampleRate = (\d+)\s*\})"))
 {
     var sample = m.Groups[2].Success ? m.Groups[2].Value : m.Groups[4].Value;
     var rate = m.Groups[3].Success ? m.Groups[3].Value : m.Groups[5].Value;
-    loopEnds[m.Groups[1].Value] = double.Parse(sample) / double.Parse(rate);
+    // A sample may be written as a product, e.g. 4410 * 114.
+    loopEnds[m.Groups[1].Value] = Regex.Matches(sample, @"\d+").Aggregate(1.0, (product, n) => product * double.Parse(n.Value)) / double.Parse(rate);
 }
 foreach (var id in Regex.Matches(source, @"(?:AddSoundEffect\(|VoiceOverKey\.\w+,\s*)""(Audio/[\w/]+)""").Select(m => m.Groups[1].Value).Distinct())
 {

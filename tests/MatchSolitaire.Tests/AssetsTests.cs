@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using MatchSolitaire.View;
 using NorreTo.Game;
 using Xunit;
@@ -24,6 +25,16 @@ namespace MatchSolitaire.Tests
             Assert.NotNull(theme.BackButtonTexture.Texture2D);
             Assert.NotNull(theme.CollectibleThemes[Model.CollectibleId.Crane].PrimaryTexture.Texture2D);
             Assert.NotNull(theme.MsdfEffect.InternalEffect);
+
+            // A looped sound's markers fall inside its data: each character's loop plays from its start into its loop.
+            _fixture.Invoke(() =>
+            {
+                foreach (var sound in theme.CollectibleThemes.Values.Select(collectible => collectible.LoopSound).Where(sound => sound != null))
+                {
+                    sound.Play(0, true);
+                    sound.Stop(TimeSpan.Zero);
+                }
+            });
         }
 
         [Fact]
