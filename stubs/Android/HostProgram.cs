@@ -33,6 +33,20 @@ namespace Android.App
             activity.ContentViewSet = () =>
             {
                 var game = GameMain.GameInstance;
+                var platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+                var isActive = platform.GetType().GetProperty("IsActive");
+
+                // Android resumes the activity once the game has started, but MonoGame activates the game before it is
+                // initialized, and GameBase then skips OnResume: that first activation is kept silent (the game is already
+                // marked active) and raised on the first frame instead.
+                var isActiveField = isActive.DeclaringType.GetField("_isActive", BindingFlags.NonPublic | BindingFlags.Instance);
+                isActiveField.SetValue(platform, true);
+                game.ExecuteOnGameThreadAsync(_ =>
+                {
+                    isActiveField.SetValue(platform, false);
+                    isActive.SetValue(platform, true);
+                });
+
                 game.Activated += (sender, e) =>
                 {
                     activity.PerformResume();
@@ -46,8 +60,7 @@ namespace Android.App
                 game.Exiting += (sender, e) =>
                 {
                     // Leaving the app pauses it first, as when it loses focus: MonoGame deactivates the game.
-                    var platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-                    platform.GetType().GetProperty("IsActive").SetValue(platform, false);
+                    isActive.SetValue(platform, false);
                 };
                 started?.Invoke(activity);
             };

@@ -25,10 +25,11 @@ namespace MatchSolitaire.Tests
         [Fact]
         public void DealInProgressIsShownAgainWhenTheGameStartsAfterItsWindowClosed()
         {
-            var journey = Start<(int, int)[]>(nameof(PlayDeals), null, new[] { ("journey", 2) });
-            var deals = Start<(int, int)[]>(nameof(PlayDeals), null, new[] { ("journey", 0), ("free", 2) });
-            Assert.Equal(journey[0], deals[0]);
-            Assert.Equal(deals[1], Start<(int, int)[]>(nameof(PlayDeals), null, new[] { ("free", 0) })[0]);
+            var journey = Start<((int, int)[] Deals, int Points)>(nameof(PlayDeals), null, new[] { ("journey", 2) });
+            var deals = Start<((int, int)[] Deals, int Points)>(nameof(PlayDeals), null, new[] { ("journey", 0), ("free", 2) });
+            Assert.Equal(journey.Deals[0], deals.Deals[0]);
+            Assert.Equal(5, deals.Points);
+            Assert.Equal(deals.Deals[1], Start<((int, int)[] Deals, int Points)>(nameof(PlayDeals), null, new[] { ("free", 0) }).Deals[0]);
         }
 
         [Fact]
@@ -52,11 +53,17 @@ namespace MatchSolitaire.Tests
             }
         }
 
-        /// <summary>Starts each job's deal (the journey's furthest level or free play), plays its next moves, and closes the game.</summary>
-        private static (int Seed, int Moves)[] PlayDeals(string link, (string Job, int Moves)[] jobs)
+        /// <summary>
+        /// Starts each job's deal (the journey's furthest level or free play), plays its next moves, and closes the game with
+        /// 5 team points queued (coins from cards; without a team no sync takes them). Answers the deals and the points
+        /// queued once the game had started.
+        /// </summary>
+        private static ((int Seed, int Moves)[] Deals, int Points) PlayDeals(string link, (string Job, int Moves)[] jobs)
         {
             using (var game = new GameFixture(link))
             {
+                game.Step();
+                var points = game.Invoke(() => Field<int>(EventManager.Instance, "_queuedPoints"));
                 var deals = new List<(int, int)>();
                 foreach (var (job, moves) in jobs)
                 {
@@ -79,7 +86,13 @@ namespace MatchSolitaire.Tests
                     deals.Add(game.Invoke(() => (Deal.Seed, Deal.MoveCount)));
                 }
 
-                return deals.ToArray();
+                game.Invoke(() =>
+                {
+                    Settings.Instance.EventTeamId = 0;
+                    EventManager.Instance.DequeueTeamPoints();
+                    EventManager.Instance.QueueTeamPoints(5);
+                });
+                return (deals.ToArray(), points);
             }
         }
 

@@ -184,6 +184,9 @@ namespace MatchSolitaire.ViewModel
 
         public int DequeueTeamPoints()
         {
+            // The first sync of a run starts with the home page, before GameMain.OnResume: the points saved by the last run
+            // go with it.
+            RestoreState();
             lock (_syncObject)
             {
                 var points = _queuedPoints;
