@@ -36,9 +36,11 @@ namespace Android.OS
         }
     }
 
-    /// <summary>There is no message loop here: nothing can be posted (PostDelayed answers false, as Android does when the loop is gone).</summary>
+    /// <summary>There is no message loop here: nothing can be posted (Post and PostDelayed answer false, as Android does when the loop is gone).</summary>
     public sealed class Handler
     {
+        public bool Post(Action action) => false;
+
         public bool PostDelayed(Action action, long delayMillis) => false;
     }
 }

@@ -311,6 +311,16 @@ namespace MatchSolitaire.Android
 
         private void OnRewardedAdClosed()
         {
+            if (_rewardedAdEarned || _handler == null) {
+                CompleteRewardedAd();
+            }
+            else {
+                _handler.Post(CompleteRewardedAd);
+            }
+        }
+
+        private void CompleteRewardedAd()
+        {
             _rewardedAdTaskCompletionSource?.SetResult(_rewardedAdEarned);
             _rewardedAdTaskCompletionSource = null;
         }
