@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
@@ -259,14 +260,25 @@ namespace MatchSolitaire.Client
                         {
                             Trace.Write(1630915313u, "Redirect");
 
+                            Uri redirectUri = httpResponse.Headers.Location == null ? requestUri : new Uri(requestUri, httpResponse.Headers.Location);
+                            IEnumerable<string> sessionInfo = null;
+                            if (encrypt)
+                            {
+                                sessionInfo = new List<string>(content.Headers.GetValues("X-ZENTANIX-SessionInfo"));
+                            }
+
                             httpResponse.Dispose();
                             content.Dispose();
 
                             // Body
                             content = new ByteArrayContent(messageBytes);
                             content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                            if (null != sessionInfo)
+                            {
+                                content.Headers.Add("X-ZENTANIX-SessionInfo", sessionInfo);
+                            }
 
-                            httpResponse = await _client.PostAsync(requestUri, content);
+                            httpResponse = await _client.PostAsync(redirectUri, content);
                         }
 
                         if (httpResponse.StatusCode != System.Net.HttpStatusCode.OK)
