@@ -55,8 +55,8 @@ namespace MatchSolitaire.Model
 
 		private static byte GetCardId(CardSuit suit, CardValue value, bool isBlocker, bool isPlanter)
 		{
-			return (byte)(((int)value - 1 + 13 * (int)suit) * (isPlanter
-				? 3 : (isBlocker ? 2 : 1)));
+			return (byte)(((int)value - 1 + 13 * (int)suit) + 13 * Enum.GetValues(typeof(CardSuit)).Length * (isPlanter
+				? 2 : (isBlocker ? 1 : 0)));
 		}
 
 		/// <summary>
