@@ -119,7 +119,7 @@ namespace MatchSolitaire.Model
         {
             bool valid = IsValidType(matchType);
             if (valid) valid = IsValidType(suitType);
-            if (valid) valid = GetSuitCount(suitType) <= GetMatchSize(matchType);
+            if (valid) valid = GetSuitCount(suitType) <= GetMatchSize(matchType) || (IsValidType(deckType) && GetDeckCount(deckType) >= 26);
             if (valid) valid = IsValidType(deckType);
             if (valid) valid = IsValidType(gameType);
             return valid;
@@ -383,6 +383,10 @@ namespace MatchSolitaire.Model
                     else if (c == 'p' || c == 'P')
                     {
                         value |= GameType.Planters;
+                    }
+                    else if (c == 'a' || c == 'A')
+                    {
+                        value |= GameType.ItemCollect;
                     }
                     else if (c >= '0' && c <= '9')
                     {
