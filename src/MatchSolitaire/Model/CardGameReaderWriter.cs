@@ -167,62 +167,65 @@ namespace MatchSolitaire.Model
 				}
 				writer.WriteEndMember();
 
-				writer.WriteStartMember(which: GameMemberKey.GameMoves);
-				writer.WriteStartArray(); // Moves
-				var moveEnum = game.GetMovesEnumerator();
-				foreach (var move in moveEnum)
+				if (includeMoves)
 				{
-					writer.WriteStartObject(); // Move
-					writer.WriteMember(which: MoveMemberKey.MoveType, value: (int)move.MoveType);
-
-					if (move.Sources != null)
+					writer.WriteStartMember(which: GameMemberKey.GameMoves);
+					writer.WriteStartArray(); // Moves
+					var moveEnum = game.GetMovesEnumerator();
+					foreach (var move in moveEnum)
 					{
-						writer.WriteStartMember(which: MoveMemberKey.SourceStackIds); // SourceStackIds
-						writer.WriteStartArray(); // SourceStackIds
-						foreach (var source in move.Sources)
+						writer.WriteStartObject(); // Move
+						writer.WriteMember(which: MoveMemberKey.MoveType, value: (int)move.MoveType);
+
+						if (move.Sources != null)
 						{
-							writer.WriteValue(stackIndexes[source]);
+							writer.WriteStartMember(which: MoveMemberKey.SourceStackIds); // SourceStackIds
+							writer.WriteStartArray(); // SourceStackIds
+							foreach (var source in move.Sources)
+							{
+								writer.WriteValue(stackIndexes[source]);
+							}
+							writer.WriteEndArray(); // SourceStackIds
+							writer.WriteEndMember();
 						}
-						writer.WriteEndArray(); // SourceStackIds
-						writer.WriteEndMember();
-					}
 
-					if (move.SourceIndexes != null)
-					{
-						writer.WriteStartMember(which: MoveMemberKey.SourceStackIndexes); // SourceStackIndexes
-						writer.WriteStartArray(); // SourceStackIndexes
-						foreach (var source in move.SourceIndexes)
+						if (move.SourceIndexes != null)
 						{
-							writer.WriteValue(source);
+							writer.WriteStartMember(which: MoveMemberKey.SourceStackIndexes); // SourceStackIndexes
+							writer.WriteStartArray(); // SourceStackIndexes
+							foreach (var source in move.SourceIndexes)
+							{
+								writer.WriteValue(source);
+							}
+							writer.WriteEndArray(); // SourceStackIndexes
+							writer.WriteEndMember();
 						}
-						writer.WriteEndArray(); // SourceStackIndexes
-						writer.WriteEndMember();
-					}
 
-					if (move.SourceOptions != null)
-					{
-						writer.WriteStartMember(which: MoveMemberKey.SourceOptions); // SourceOptions
-						writer.WriteStartArray(); // SourceOptions
-						foreach (var source in move.SourceOptions)
+						if (move.SourceOptions != null)
 						{
-							writer.WriteValue((int)source);
+							writer.WriteStartMember(which: MoveMemberKey.SourceOptions); // SourceOptions
+							writer.WriteStartArray(); // SourceOptions
+							foreach (var source in move.SourceOptions)
+							{
+								writer.WriteValue((int)source);
+							}
+							writer.WriteEndArray(); // SourceOptions
+							writer.WriteEndMember();
 						}
-						writer.WriteEndArray(); // SourceOptions
-						writer.WriteEndMember();
-					}
 
-					if (move.Destination != null)
-					{
-						writer.WriteMember(which: MoveMemberKey.DestinationStackId, value: stackIndexes[move.Destination]);
-					}
-					if (move.CardCount != 0)
-					{
-						writer.WriteMember(which: MoveMemberKey.CardCount, value: move.CardCount);
-					}
-					writer.WriteEndObject(); // Move
+						if (move.Destination != null)
+						{
+							writer.WriteMember(which: MoveMemberKey.DestinationStackId, value: stackIndexes[move.Destination]);
+						}
+						if (move.CardCount != 0)
+						{
+							writer.WriteMember(which: MoveMemberKey.CardCount, value: move.CardCount);
+						}
+						writer.WriteEndObject(); // Move
 				}
 				writer.WriteEndArray(); // Moves
 				writer.WriteEndMember();
+				}
 
 
 			}
