@@ -181,6 +181,7 @@ namespace MatchSolitaire.Model
 		{
 			var clone = new CardStack(StackType, Index);
 			clone._stack = new List<Card>(_stack);
+			clone.DealCardCount = DealCardCount;
 			return clone;
 		}
 
