@@ -78,12 +78,14 @@ namespace MatchSolitaire.Model
                 Int32 seed = 0;
                 GameType gameType = GameType.Open;
                 Byte[] gameStart = null;
+                Boolean hasParameters = false;
 
                 while (reader.ReadNextMemberKey())
                 {
                     if (reader.MemberKey == MemberKey.MatchSize)
                     {
                         matchSize = reader.ReadValueAsInt32();
+                        hasParameters = true;
                     }
                     else if (reader.MemberKey == MemberKey.SuitCount)
                     {
@@ -108,7 +110,9 @@ namespace MatchSolitaire.Model
                 }
 
                 reader.ReadEndObject();
-                result = new JourneyLevelInfo(CardGameParameters.Create(matchSize, suitCount, deckCount, gameType), seed, gameStart);
+                result = hasParameters
+                    ? new JourneyLevelInfo(CardGameParameters.Create(matchSize, suitCount, deckCount, gameType), seed, gameStart)
+                    : new JourneyLevelInfo();
             }
             else
             {
@@ -124,10 +128,13 @@ namespace MatchSolitaire.Model
 
             writer.WriteStartObject();
 
-            writer.WriteMember(MemberKey.MatchSize, MatchSize);
-            writer.WriteMember(MemberKey.SuitCount, SuitCount);
-            writer.WriteMember(MemberKey.DeckCount, DeckCount);
-            writer.WriteMember(MemberKey.GameType, (Int32)GameType);
+            if (GameParameters != null)
+            {
+                writer.WriteMember(MemberKey.MatchSize, MatchSize);
+                writer.WriteMember(MemberKey.SuitCount, SuitCount);
+                writer.WriteMember(MemberKey.DeckCount, DeckCount);
+                writer.WriteMember(MemberKey.GameType, (Int32)GameType);
+            }
             writer.WriteMember(MemberKey.Seed, Seed);
             writer.WriteMember(MemberKey.Solution, Solution);
 
