@@ -140,6 +140,8 @@ namespace MatchSolitaire.Tests
             Answer("LINKING A DEVICE IS A PERMANENT");
             Answer("ENTER THE LINK CODE");
             Answer("THAT ISN'T A VALID LINK CODE", code ^ 1); // the Verhoeff check digit catches a wrong digit
+            var valid = VerhoeffCheckDigitEncoding.EncodeValueWithCheckDigit(2111381949380);
+            Answer("THAT ISN'T A VALID LINK CODE", ulong.Parse(valid.Substring(0, 8) + valid[9] + valid[8] + valid.Substring(10))); // and a swap of two adjacent digits
             Answer("DEVICE SUCCESSFULLY LINKED.", code);
             Assert.True(_game.StepUntil(() => _game.Game.Navigation.CurrentScene == SceneManager.JourneyStartScene));
 
