@@ -243,6 +243,9 @@ namespace MatchSolitaire.View
             _statisticsLine1TextInfo = new TextDrawInfo(Theme.NormalFont);
             _statisticsLine2TextInfo = new TextDrawInfo(Theme.NormalFont);
             _levelTextInfo = new TextDrawInfo(Theme.NormalFont);
+
+            UpdateRating();
+            UpdateStatisticsTextInfo();
         }
 
         public override void Measure()
