@@ -113,6 +113,7 @@ namespace MatchSolitaire.View
             AddTileView(_dailyTwosTileView);
             AddTileView(_dailyChallengeTileView);
             AddTileView(_dailyThreesTileView);
+            AddTileView(_dailyBonusTileView);
         }
 
         public override void Measure()
