@@ -214,6 +214,11 @@ namespace MatchSolitaire.View
         public void Start()
         {
             _completionCount = _actions.Count;
+            if (_completionCount == 0)
+            {
+                _animation.OnSequenceComplete();
+                return;
+            }
             foreach (var action in _actions)
             {
                 if (action != null)
