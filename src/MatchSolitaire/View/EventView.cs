@@ -258,14 +258,19 @@ namespace MatchSolitaire.View
 
             ApplyTheme();
             Visible = true;
+            var tcs = new TaskCompletionSource<bool>();
+            _tcs = tcs;
             UpdateView();
-            _tcs = new TaskCompletionSource<bool>();
-            await _tcs.Task;
+            await tcs.Task;
         }
 
         private async void UpdateView()
         {
             UpdateState();
+            if (!Visible)
+            {
+                return;
+            }
             await ShowHint();
             Scene.SetModalControl(this, true, Theme.ControlBackgroundColor, true);
         }
