@@ -287,7 +287,7 @@ namespace MatchSolitaire.View
                     {
                         HandleDeepLink(uri);
                     }
-                }, TaskContinuationOptions.OnlyOnRanToCompletion);
+                }, System.Threading.CancellationToken.None, TaskContinuationOptions.OnlyOnRanToCompletion, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
@@ -381,11 +381,11 @@ namespace MatchSolitaire.View
             }
             else if (InvitationLaunchUriBase.IsPrefixOf(link, true))
             {
-                InvitationManager.Instance.TryClaimInvitationRewardAsync(link).ContinueWith(_ => SceneManager.JourneyStartScene.ApplyQueuedRewardsIfFocused());
+                InvitationManager.Instance.TryClaimInvitationRewardAsync(link).ContinueWith(_ => SceneManager.JourneyStartScene.ApplyQueuedRewardsIfFocused(), TaskScheduler.FromCurrentSynchronizationContext());
             }
             else if (RedeemLaunchUriBase.IsPrefixOf(link, true))
             {
-                InvitationManager.Instance.TryClaimPromoRewardAsync(link).ContinueWith(_ => SceneManager.JourneyStartScene.ApplyQueuedRewardsIfFocused());
+                InvitationManager.Instance.TryClaimPromoRewardAsync(link).ContinueWith(_ => SceneManager.JourneyStartScene.ApplyQueuedRewardsIfFocused(), TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
