@@ -168,6 +168,7 @@ namespace MatchSolitaire.View
         public override void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
+            _sendButton.Enabled = true;
             _numberKeypad.Clear();
             _coinView.ResetCount(Journey.Main.CoinCount);
             ApplyThemeMode();
@@ -190,6 +191,7 @@ namespace MatchSolitaire.View
 
         private async void SendButton_Tapped()
         {
+            _sendButton.Enabled = false;
             int amount = _numberKeypad.Value;
             if (amount > 0)
             {
