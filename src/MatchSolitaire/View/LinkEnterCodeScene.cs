@@ -122,7 +122,7 @@ namespace MatchSolitaire.View
             _numberKeypad.BackgroundColor = Color.Transparent;
         }
 
-        public override void OnNavigatedTo(NavigationEventArgs e)
+        public override async void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
             _numberKeypad.Clear();
@@ -131,11 +131,10 @@ namespace MatchSolitaire.View
             // Show the instructions
             string text = LocalizableString.Localize("LINKING A DEVICE IS A PERMANENT OPERATION THAT CANNOT BE UNDONE.");
             string buttonText = LocalizableString.Localize("GOT IT");
-            ShowInstructions(text, buttonText: buttonText).ContinueWith(async (t) => {
-                text = LocalizableString.Localize("ENTER THE LINK CODE SHOWN ON YOUR OLD DEVICE AND PRESS THE LINK BUTTON.");
-                buttonText = LocalizableString.Localize("GOT IT");
-                await ShowInstructions(text, buttonText: buttonText);
-            });
+            await ShowInstructions(text, buttonText: buttonText);
+            text = LocalizableString.Localize("ENTER THE LINK CODE SHOWN ON YOUR OLD DEVICE AND PRESS THE LINK BUTTON.");
+            buttonText = LocalizableString.Localize("GOT IT");
+            await ShowInstructions(text, buttonText: buttonText);
         }
 
         #region UI Action Handlers
