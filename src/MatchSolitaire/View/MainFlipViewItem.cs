@@ -993,7 +993,7 @@ namespace MatchSolitaire.View
 				CollectibleView collectibleView = _collectibleViews[furthestSectionIndex];
 				OnCollectibleViewUnlocked(collectibleView);
 			}
-			else if (furthestCollectibleId != _furthestCollectibleId)
+			else if (furthestSection != null && furthestCollectibleId != _furthestCollectibleId)
 			{
 				// Same index but a new collectible was unlocked.
                 CollectibleView collectibleView = _collectibleViews[furthestSectionIndex];
