@@ -141,7 +141,7 @@ namespace MatchSolitaire.Tests
             _fixture.TapCard(Column(1).TopCard);
             Assert.Equal(2, Deal.MatchesRemainingCount);
 
-            // Before journey level 24 the power-ups are free: the use takes nothing, so the undo gives nothing back.
+            // Before journey level 24 the power-ups are free: the use takes nothing, so the undo gives nothing back and the redo takes nothing.
             _fixture.StartJourney(21);
             var collects = Journey.Main.GetItemCount(PowerUp.Collect);
             var matches = Deal.MatchesRemainingCount;
@@ -150,6 +150,10 @@ namespace MatchSolitaire.Tests
             Assert.Equal(matches - 1, Deal.MatchesRemainingCount);
             Undo();
             Assert.Equal(matches, Deal.MatchesRemainingCount);
+            Assert.Equal(collects, Journey.Main.GetItemCount(PowerUp.Collect));
+            var undoButton = Field<PowerUpButton>(PlayArea, "_powerUp1Button");
+            TapInView(undoButton.Position + new Vector2(undoButton.Size.Width / 2f + 20, 0));
+            Assert.Equal(matches - 1, Deal.MatchesRemainingCount);
             Assert.Equal(collects, Journey.Main.GetItemCount(PowerUp.Collect));
         }
 

@@ -546,17 +546,20 @@ namespace MatchSolitaire.View
 
             if (move.MoveType == CardMoveType.ReorderStack)
             {
-                Journey.Main.UseItem(PowerUp.Sink);
+                if (!IsPowerUpFree(PowerUp.Sink))
+                    Journey.Main.UseItem(PowerUp.Sink);
                 UpdatePowerUpButtonCount(PowerUp.Sink);
             }
             else if (move.MoveType == CardMoveType.MakeWild)
             {
-                Journey.Main.UseItem(PowerUp.Wild);
+                if (!IsPowerUpFree(PowerUp.Wild))
+                    Journey.Main.UseItem(PowerUp.Wild);
                 UpdatePowerUpButtonCount(PowerUp.Wild);
             }
             else if (move.MoveType == CardMoveType.CollectCards)
             {
-                Journey.Main.UseItem(PowerUp.Collect);
+                if (!IsPowerUpFree(PowerUp.Collect))
+                    Journey.Main.UseItem(PowerUp.Collect);
                 UpdatePowerUpButtonCount(PowerUp.Collect);
             }
 
