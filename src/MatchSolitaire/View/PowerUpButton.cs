@@ -68,7 +68,9 @@ namespace MatchSolitaire.View
         /// </summary>
         public void Flash(TimeSpan delay)
         {
-            FadeTo(0.5f, delay, TimeSpan.FromMilliseconds(500), null, () => Flash(TimeSpan.Zero), new CubicEase(EasingMode.EaseInOut));
+            FadeTo(0.5f, delay, TimeSpan.FromMilliseconds(500), null,
+                () => FadeTo(1f, TimeSpan.Zero, TimeSpan.FromMilliseconds(500), null, () => Flash(TimeSpan.Zero), new CubicEase(EasingMode.EaseInOut)),
+                new CubicEase(EasingMode.EaseInOut));
         }
 
         public override void Load()
