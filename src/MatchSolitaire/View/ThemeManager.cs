@@ -89,7 +89,8 @@ namespace MatchSolitaire.View
                 GoldStarColor = Color.FromNonPremultiplied(225, 178, 74, 255);
                 ControlBackgroundColor = Color.FromNonPremultiplied(18, 5, 38, 192);
                 DialogBackgroundColor = Color.FromNonPremultiplied(224, 224, 224, 208);
-
+                MenuBackgroundColor = Color.FromNonPremultiplied(18, 5, 38, 192);
+                SceneBackgroundColor = Color.FromNonPremultiplied(18, 5, 38, 255);
                 TeamColors[0] = DeckThemes[0].SuitColors[2].DarkBaseColor;
                 TeamColors[1] = DeckThemes[0].SuitColors[1].DarkBaseColor;
                 TeamColors[2] = DeckThemes[0].SuitColors[3].DarkBaseColor;
