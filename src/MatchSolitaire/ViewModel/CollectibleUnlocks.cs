@@ -28,7 +28,7 @@ namespace MatchSolitaire.ViewModel
             if (bytes == null || bytes.Length == 0)
 				return Empty;
 
-            var unlocks = Empty;
+            var unlocks = new CollectibleUnlocks(null);
             using (var stream = new MemoryStream(bytes))
             {
                 var reader = new PortableBinaryObjectReader(stream);
