@@ -73,6 +73,7 @@ namespace MatchSolitaire.ViewModel
                     Journey.Main.CollectReward(reward);
 
                     AnalyticsManager.Instance.RedeemInvitation();
+                    success = true;
                 }
             }
 
@@ -127,6 +128,7 @@ namespace MatchSolitaire.ViewModel
                     Journey.Main.CollectReward(reward);
 
                     AnalyticsManager.Instance.RedeemGift(result.CoinReward);
+                    success = true;
                 }
             }
 
