@@ -51,7 +51,7 @@ namespace NorreTo.Diagnostics
 		/// <param name="message">The message to associated with the trace entry.</param>
 		public static void Write(UInt32 tag, Exception e, String message)
 		{
-			WriteInternal(tag, e, message, Array.Empty<object>());
+			WriteInternal(tag, e, message, (object[])null);
 		}
 
 		/// <summary>
