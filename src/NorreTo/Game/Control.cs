@@ -727,11 +727,20 @@ namespace NorreTo.Game
 			var context = _framegrabContext;
 			if (context != null)
 			{
-				GrabFrame(context, context.AsyncBuffer);
+				var buffer = context.AsyncBuffer;
 				var task = context.AsyncTaskCompletion;
 				_framegrabContext = null;
 				context.AsyncTaskCompletion = null;
 				context.AsyncBuffer = null;
+				try
+				{
+					GrabFrame(context, buffer);
+				}
+				catch (Exception ex)
+				{
+					task.SetException(ex);
+					return;
+				}
 				task.SetResult(true);
 			}
 		}
