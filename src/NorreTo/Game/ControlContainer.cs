@@ -103,7 +103,7 @@ namespace NorreTo.Game
 				{
 					foreach (var control in _children)
 					{
-						if (control.IsTopmost)
+						if (control.IsTopmost && control != modalChild)
 							yield return control;
 					}
 				}
@@ -335,7 +335,8 @@ namespace NorreTo.Game
 				}
 
 				//draws the background layer
-				drawContext.BeginDraw(transform, control.Opacity * Scene.Opacity);
+				var layerOpacity = controlRenderTarget != null ? 1f : control.Opacity * Scene.Opacity;
+				drawContext.BeginDraw(transform, layerOpacity);
 				control.Draw(drawContext, gameTime);
 				drawContext.EndDraw();
 
@@ -343,7 +344,7 @@ namespace NorreTo.Game
 				control.ChildControlContainer.Draw(gameTime, drawContext, isInBlur);
 
 				//draws the foreground layer
-				drawContext.BeginDraw(transform, control.Opacity * Scene.Opacity);
+				drawContext.BeginDraw(transform, layerOpacity);
 				control.DrawForeground(drawContext, gameTime);
 				drawContext.EndDraw();
 
