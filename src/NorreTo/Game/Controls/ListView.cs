@@ -183,10 +183,10 @@ namespace NorreTo.Game.Controls
 
             var visibleCount = this.Size.Height / itemHeight;
             var maxSnapIndex = _items.Count - visibleCount;
-            if (snapIndex < 0)
-                snapIndex = 0;
             if (snapIndex > maxSnapIndex)
                 snapIndex = maxSnapIndex;
+            if (snapIndex < 0)
+                snapIndex = 0;
 
             snapPosition = new Vector2(0f, snapIndex * itemHeight);
             if (snapDir > 0)
@@ -313,7 +313,12 @@ namespace NorreTo.Game.Controls
 
         void Datasource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            var hadSelection = _selectedItemIndex >= 0;
+            var selectedItem = SelectedItem;
             ResetDatasource();
+            if (hadSelection)
+                _selectedItemIndex = _items.IndexOf(selectedItem);
+            InvalidateLayout();
         }
 
         public override void Update(GameTime gameTime)
@@ -388,7 +393,7 @@ namespace NorreTo.Game.Controls
             Rectangle itemRectangle;
             if (FindItemRectangle(item, out itemRectangle))
             {
-                _scrollPosition.Y = itemRectangle.Top - (RenderBounds.Height / 2) + (itemRectangle.Height / 2);
+                _scrollPosition.Y = itemRectangle.Top - RenderBounds.Top + (int)_scrollPosition.Y - (RenderBounds.Height / 2) + (itemRectangle.Height / 2);
             }
         }
 
