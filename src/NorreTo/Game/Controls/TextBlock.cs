@@ -326,7 +326,7 @@ namespace NorreTo.Game.Controls
             // Draw the shadow if it exists.
             if (ShadowColor != Color.Transparent)
             {
-                Rectangle lineBounds = new Rectangle((int)Padding.Left + 2, (int)(textOrigin.Y * (controlSize.Height - totalHeight)) + 2, (int)(controlSize.Width - Padding.Horizontal), (int)totalHeight);
+                Rectangle lineBounds = new Rectangle((int)Padding.Left + 2, (int)(Padding.Top + textOrigin.Y * (controlSize.Height - Padding.Vertical - totalHeight)) + 2, (int)(controlSize.Width - Padding.Horizontal), (int)totalHeight);
                 foreach (var lineDrawInfo in lineDrawInfos)
                 {
                     lineBounds.Height = (int)(lineSpacing * lineDrawInfo.Measure.Y);
@@ -337,7 +337,7 @@ namespace NorreTo.Game.Controls
 
             // Draw the foreground text.
             {
-                Rectangle lineBounds = new Rectangle((int)Padding.Left, (int)(textOrigin.Y * (controlSize.Height - totalHeight)), (int)(controlSize.Width - Padding.Horizontal), (int)totalHeight);
+                Rectangle lineBounds = new Rectangle((int)Padding.Left, (int)(Padding.Top + textOrigin.Y * (controlSize.Height - Padding.Vertical - totalHeight)), (int)(controlSize.Width - Padding.Horizontal), (int)totalHeight);
                 foreach (var lineDrawInfo in lineDrawInfos)
                 {
                     lineBounds.Height = (int)(lineSpacing * lineDrawInfo.Measure.Y);
