@@ -422,6 +422,10 @@ namespace NorreTo.Game
         private readonly object _syncObject = new object();
         private int _mouseScrollWheelPosition = int.MaxValue;
         private int _mouseHorizontalScrollWheelPosition = int.MaxValue;
+        private ulong _mouseInputTick = ulong.MaxValue;
+        private Func<PointerEventArgs> _mousePointerEventFactory;
+        private ulong _touchInputTick = ulong.MaxValue;
+        private TouchCollection _touchInputState;
 
         #region Update Helper Methods
 
@@ -632,7 +636,7 @@ namespace NorreTo.Game
 
             if (Orientation.Portrait == (gameOrientation & Orientation.Portrait))
             {
-                ret = DisplayOrientation.Portrait | DisplayOrientation.PortraitDown;
+                ret |= DisplayOrientation.Portrait | DisplayOrientation.PortraitDown;
             }
 
             return ret;
@@ -744,13 +748,19 @@ namespace NorreTo.Game
 
         private void ProcessTouchInput(Scene scene)
         {
-            var touchState = TouchPanel.GetState();
+            bool isNewState = _touchInputTick != _currentTick;
+            if (isNewState)
+            {
+                _touchInputState = TouchPanel.GetState();
+                _touchInputTick = _currentTick;
+            }
+            var touchState = _touchInputState;
             int touchIndex = 0;
             foreach (var touchLocation in touchState)
             {
                 if (touchLocation.State != TouchLocationState.Invalid)
                 {
-                    if (_touchPoints.Enabled)
+                    if (_touchPoints.Enabled && isNewState)
                     {
                         if (touchLocation.State == TouchLocationState.Pressed)
                         {
@@ -792,6 +802,15 @@ namespace NorreTo.Game
 
         private void ProcessMouseInput(Scene scene)
         {
+            if (_mouseInputTick == _currentTick)
+            {
+                if (_mousePointerEventFactory != null)
+                    scene.DispatchPointerEvent(_mousePointerEventFactory());
+                return;
+            }
+            _mouseInputTick = _currentTick;
+            _mousePointerEventFactory = null;
+
             var mouseState = Mouse.GetState();
 
             Vector2 mousePosition = mouseState.Position.ToVector2(); // unscaled position within game window
@@ -901,7 +920,8 @@ namespace NorreTo.Game
                     ++touchCount;
 
                 _mousePosition = mousePosition;
-                PointerEventArgs pointerEvent = new PointerEventArgs(touchState, 1, mouseState.Position.ToVector2(), isMouse, scrollWheelDelta, touchCount, 0, horizontalScrollWheelDelta, button);
+                _mousePointerEventFactory = () => new PointerEventArgs(touchState, 1, mousePosition, isMouse, scrollWheelDelta, touchCount, 0, horizontalScrollWheelDelta, button);
+                PointerEventArgs pointerEvent = _mousePointerEventFactory();
                 scene.DispatchPointerEvent(pointerEvent);
             }
         }
