@@ -213,7 +213,7 @@ namespace NorreTo.Game
             }
             set
             {
-                if (value != _modalControl)
+                if (value != _modalControl || (value == null && _blurAnimation.IsRunning))
                 {
                     if (value == null)
                     {
