@@ -212,7 +212,8 @@ namespace NorreTo.Game {
 
         #region Internal methods
         internal void Play(float volume = DefaultVolume, bool loop = false) {
-            if (_soundEffect != null) {
+            var source = _parent ?? this;
+            if (source._soundEffect != null) {
                 var instance = GetInstance();
                 if (instance != null) {
                     instance.IsLooped = loop;
@@ -225,7 +226,7 @@ namespace NorreTo.Game {
                         Trace.Write(TraceType.Exception, ex);
                     }
                 }
-            } else if (_loopingSoundEffect != null) {
+            } else if (source._loopingSoundEffect != null) {
                 var instance = GetLoopingInstance();
                 if (instance != null) {
                     instance.Volume = volume;
