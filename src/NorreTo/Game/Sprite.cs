@@ -157,7 +157,7 @@ namespace NorreTo.Game
         public void TranslateFromDelta(Vector2 fromDelta, Vector2 toDelta, TimeSpan delay, TimeSpan duration, Action startAction = null, Action endAction = null, IEasingFunction ease = null, bool loop = false)
         {
             Translation = fromDelta;
-            _translateDeltaAnimation.EasingFunction = ease;
+            _translateDeltaAnimation.EasingFunction = ease ?? new CubicEase(EasingMode.EaseOut);
             _translateDeltaAnimation.Loop = loop;
             _translateDeltaAnimation.Start(fromDelta, toDelta, delay, duration, endAction, startAction);
         }
