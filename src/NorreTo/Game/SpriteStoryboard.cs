@@ -88,7 +88,7 @@ namespace NorreTo.Game
         public virtual void Update()
         {
             ulong current_tick_count;
-            if (this.RepeatForever)
+            if (this.RepeatForever && StoryboardManager.CurrentTickCount >= baseTickCount)
             {
                 // We have to do modulous now to repeat the animation.
                 current_tick_count = ((StoryboardManager.CurrentTickCount - baseTickCount + randomPlayOffset) % this.frameCount) + baseTickCount;
@@ -118,7 +118,7 @@ namespace NorreTo.Game
                             }
                         }
                         // Compute ratio.
-                        float ratio = (float)(current_tick_count - current_animation.StartTick) / (float)(current_animation.NumberTicks - 1);
+                        float ratio = current_animation.NumberTicks > 1 ? (float)(current_tick_count - current_animation.StartTick) / (float)(current_animation.NumberTicks - 1) : 1f;
 
                         callbackFunction(Interpolate(current_animation, ratio), StateObject);
 
@@ -182,7 +182,7 @@ namespace NorreTo.Game
                     this.frameCount += current_animation_struct.NumberTicks;
 
                     current_animation_struct.StartTick = current_offset_from_base;
-                    current_animation_struct.EndTick = current_offset_from_base + current_animation_struct.NumberTicks;
+                    current_animation_struct.EndTick = current_offset_from_base + current_animation_struct.NumberTicks - 1;
                     current_offset_from_base += current_animation_struct.NumberTicks;
 
                     this.currentAnimations[i] = current_animation_struct;
