@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace NorreTo.Game
 {
-    enum WaveFormatTag
+    enum WaveFormatTag : short
     {
         Pcm = 1,
         MsAdpcm = 2,
@@ -17,7 +17,7 @@ namespace NorreTo.Game
         public short Channels;
         public int SampleRate;
         public int AverageBytesPerSecond;
-        public short BitsPerSample;
         public short BlockAlignment;
+        public short BitsPerSample;
     }
 }
