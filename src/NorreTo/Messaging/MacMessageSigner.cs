@@ -85,15 +85,13 @@ namespace NorreTo.Messaging
                     return false;
                 }
 
+                int difference = 0;
                 for (int index = 0; index < a.Length; index++)
                 {
-                    if (a[index] != b[index])
-                    {
-                        return false;
-                    }
+                    difference |= a[index] ^ b[index];
                 }
 
-                return true;
+                return difference == 0;
             }
         }
     }
