@@ -78,7 +78,10 @@ namespace NorreTo.PlatformServices
 				PackageInfo packageInfo = AndroidApp.Context.ApplicationContext.PackageManager.GetPackageInfo(AndroidApp.Context.ApplicationContext.PackageName, 0);
 				if (packageInfo != null)
 				{
-					version = new Version(packageInfo.VersionName);
+					if (!Version.TryParse(packageInfo.VersionName, out version))
+					{
+						version = new Version(0, 0);
+					}
 				}
 
 				if (version.Build < 0)
@@ -333,6 +336,11 @@ namespace NorreTo.PlatformServices
 				}
 				else
 				{
+					if (value.Contains("\n"))
+					{
+						throw new InvalidOperationException("Setting value contains a terminating character.");
+					}
+
 					_settings[key] = value;
 				}
 				WriteSettings();
