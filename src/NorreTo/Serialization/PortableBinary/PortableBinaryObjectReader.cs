@@ -214,8 +214,18 @@ namespace NorreTo.Serialization.PortableBinary
             }
             else if (token == PortableBinaryToken.BytesValueToken || token == PortableBinaryToken.StringValueToken)
             {
-                var bytes = new byte[ReadInteger(ReadToken())];
-                ReadBytes(bytes, bytes.Length);
+                var length = ReadInteger(ReadToken());
+                if (length < 0)
+                {
+                    throw new InvalidDataException("Unexpected token.");
+                }
+
+                while (length > 0)
+                {
+                    var count = (int)Math.Min(length, _buffer.Length);
+                    ReadBytes(_buffer, count);
+                    length -= count;
+                }
             }
             else if (token != PortableBinaryToken.NullValueToken
                 && token != PortableBinaryToken.TrueValueToken
