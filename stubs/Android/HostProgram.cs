@@ -36,6 +36,12 @@ namespace Android.App
                 var platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
                 var isActive = platform.GetType().GetProperty("IsActive");
 
+                // A device's window is its screen: the back buffer starts at the screen's size, as full screen keeps it.
+                var graphics = (Microsoft.Xna.Framework.GraphicsDeviceManager)game.Services.GetService(typeof(Microsoft.Xna.Framework.IGraphicsDeviceManager));
+                var displayMode = Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+                graphics.PreferredBackBufferWidth = displayMode.Width;
+                graphics.PreferredBackBufferHeight = displayMode.Height;
+
                 // Android resumes the activity once the game has started, but MonoGame activates the game before it is
                 // initialized, and GameBase then skips OnResume: that first activation is kept silent (the game is already
                 // marked active) and raised on the first frame instead.
