@@ -782,8 +782,6 @@ namespace MatchSolitaire.Client
 
                     if (getResponse.ErrorCode == (int)ErrorCode.Success)
                     {
-                        Journey.Main.PurchasePromoCode(coins);
-
                         PromoRequestMessage activateRequest = new PromoRequestMessage
                         {
                             RequestFlags = PromoRequestFlags.ActivatePromoCode,
@@ -800,6 +798,7 @@ namespace MatchSolitaire.Client
 
                             if (activateResponse.ErrorCode == (int)ErrorCode.Success)
                             {
+                                Journey.Main.PurchasePromoCode(coins);
                                 result.ErrorCode = ErrorCode.Success;
                                 result.PromoCode = getResponse.PromoCode;
                             }
