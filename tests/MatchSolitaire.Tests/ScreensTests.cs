@@ -1,6 +1,8 @@
 using System.Linq;
 using MatchSolitaire.View;
 using MatchSolitaire.ViewModel;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using NorreTo.Game;
 using Xunit;
 using static MatchSolitaire.Tests.GameFixture;
@@ -37,6 +39,32 @@ namespace MatchSolitaire.Tests
             HintFlags.IsLevelsPageIntroComplete.Value = true; // the page's first-visit tips were seen
             var home = _game.GoHome(JourneyStartScene.LevelsFlipViewIndex);
             var levels = Field<LevelsFlipViewItem>(home, "_levelsFlipViewItem");
+
+            // The tile's stars show its rating: the tile drawn alone differs with the rating.
+            var tile = Field<AdventureTileView>(levels, "_level2TileView");
+            Color[] Draw(float rating) => _game.Invoke(() =>
+            {
+                float before = tile.StarRating;
+                var device = _game.Game.GraphicsDevice;
+                var viewport = device.Viewport;
+                using var target = new RenderTarget2D(device, tile.Size.Width, tile.Size.Height);
+                var context = new DrawContext(device);
+                context.LoadContent();
+                device.SetRenderTarget(target);
+                device.Clear(Color.Transparent);
+                tile.StarRating = rating;
+                context.BeginDraw(Matrix.Identity, 1);
+                tile.Draw(context, new GameTime());
+                context.EndDraw();
+                device.SetRenderTarget(null);
+                device.Viewport = viewport;
+                tile.StarRating = before;
+                context.UnloadContent();
+                var pixels = new Color[tile.Size.Width * tile.Size.Height];
+                target.GetData(pixels);
+                return pixels;
+            });
+            Assert.NotEqual(Draw(0), Draw(1));
 
             _game.Tap(Field<Control>(levels, "_level2TileView"));
             Assert.True(_game.StepUntil(() => _game.Game.Navigation.CurrentScene == SceneManager.PlayScene));

@@ -271,6 +271,7 @@ namespace MatchSolitaire.View
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
+            _spriteBatch.Update(gameTime);
         }
 
         public override void Draw(DrawContext context, GameTime gameTime)
@@ -313,6 +314,7 @@ namespace MatchSolitaire.View
                 }
 
                 context.DrawText(_titleTextInfo, new Vector2(20, Size.Height - 18), Theme.NormalTextColor, Origin.BottomLeft, Vector2.One);
+                _spriteBatch.Draw(context, gameTime);
             }
         }
 
