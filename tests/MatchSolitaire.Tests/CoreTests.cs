@@ -70,6 +70,12 @@ namespace MatchSolitaire.Tests
             Assert.False(game.IsComplete);
             game.Redo();
             Assert.True(game.IsComplete);
+
+            // Searching on past the first solution keeps the shortest one found.
+            var again = Deal(77);
+            solver.MaxSolutionCount = 2;
+            Assert.True(solver.Solve(again));
+            Assert.True(again.MoveCount < game.MoveCount);
         }
 
         [Fact]

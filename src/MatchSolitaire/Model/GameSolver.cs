@@ -271,11 +271,6 @@ namespace MatchSolitaire.Model
                 {
                     ++solutionCount;
                     
-                    if (solutionCount >= MaxSolutionCount)
-                    {
-                        break;
-                    }
-
                     TimeSpan elapsed = System.DateTime.UtcNow - startUtcTime;
                    
                     if (bestSolution == null || game.MoveCount < bestSolution.Length)
@@ -288,6 +283,11 @@ namespace MatchSolitaire.Model
                     bestPly = game.MoveCount;
 
                     LastResult = System.FormattableString.Invariant($"Solution: {game} Steps: {game.MoveCount} Elapsed: {elapsed:d\\:hh\\:mm\\:ss} Visited: {visited.Count:n0} Queue: {queue.Count:n0} Iterations: {i:n0} Score: {score:n0}/{bestScore} Allocated: {AllocatedResources / (1024 * 1024):n0}MB Hint: {_bestHint} Solution: {solutionAsText}");
+
+                    if (solutionCount >= MaxSolutionCount)
+                    {
+                        break;
+                    }
 
                     continue;
                 }
