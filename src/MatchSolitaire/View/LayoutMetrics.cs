@@ -5,9 +5,9 @@ namespace MatchSolitaire.View
 {
     internal abstract class LayoutMetrics
     {
-        public static LayoutMetrics Current = Portrait;
         public static readonly LayoutMetrics LandscapeRight = new LandscapeLayoutMetrics();
         public static readonly LayoutMetrics Portrait = new PortraitLayoutMetrics();
+        public static LayoutMetrics Current = Portrait;
 
         public Size TileSize = new Size(330, 170);
         public int TilesSpacing = 180;
